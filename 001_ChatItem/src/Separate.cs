@@ -79,16 +79,10 @@ namespace ChatItem {
       // Each member entry's value is a user key: the key itself holds the display name, and its
       // "/online" child marks presence.
       foreach(SharedDictionary.Entry entry in (IEnumerable)this.sd[placeKey + "/member/?"]) {
-        // One subscription per member watches that user's "/online" entry so the person can move
-        // between the two groups later.
-        GroupLab.Networking.Subscription onlineSub = new GroupLab.Networking.Subscription();
-        onlineSub.BeginInit();
-        onlineSub.Dictionary = this.sd;
-        onlineSub.Pattern = (entry.Value as string) + "/online";
-        onlineSub.Notified += new SubscriptionEventHandler(onlineSub_Notified);
-        onlineSub.EndInit();
+        WatchOnline(entry.Value as string);
 
         TreeNode node = new TreeNode(this.sd[entry.Value as string] as string);
+        personKeyToNode[entry.Value as string] = node;
         // An "/online" entry that exists means online, and a missing one means offline.
         if(this.sd.Contains((entry.Value as string) + "/online")) {
           onlineNode.Nodes.Add(node);
@@ -100,6 +94,19 @@ namespace ChatItem {
 
       // Expanded so both groups show without a click.
       peopleNode.ExpandAll();
+    }
+
+    /// <summary>
+    /// One subscription per member watches that user's "/online" entry so the person can move
+    /// between the two groups later.
+    /// </summary>
+    private void WatchOnline(string userKey) {
+      GroupLab.Networking.Subscription onlineSub = new GroupLab.Networking.Subscription();
+      onlineSub.BeginInit();
+      onlineSub.Dictionary = this.sd;
+      onlineSub.Pattern = userKey + "/online";
+      onlineSub.Notified += new SubscriptionEventHandler(onlineSub_Notified);
+      onlineSub.EndInit();
     }
 
     /// <summary>
@@ -274,9 +281,12 @@ namespace ChatItem {
       else if(e.Reason == SubscriptionNotification.NewValue) {
         // if the subscription got a new value it must be a new member joining the place or the
         // shared dictionary when we were starting up or had a change in network connectivity.
+        // Members already listed are left as they are.
         string userKey = e.Value as string;
         TreeNode node = personKeyToNode[userKey] as TreeNode;
-        if(node != null) {
+        if(node == null) {
+          node = new TreeNode(sd[userKey] as string);
+          WatchOnline(userKey);
           if(sd.Contains(userKey + "/online")) {
             onlineNode.Nodes.Add(node);
           }
