@@ -299,7 +299,7 @@ namespace ChatItem {
     }
 
     private void onlineSub_Notified(object sender, SubscriptionEventArgs e) {
-      int l = e.Path.Length - 8;  // remove the "/online"
+      int l = e.Path.Length - 7;  // remove the "/online"
       string userKey = e.Path.Substring(0, l);
       // Only people with a node in personKeyToNode are moved. Others are ignored.
       if(personKeyToNode.Contains(userKey)) {
