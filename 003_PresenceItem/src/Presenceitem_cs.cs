@@ -152,7 +152,7 @@ namespace PresenceItem
 			ScalePhoto(size, photo);
 
 			Image image = Image.FromHbitmap(photo.Hbitmap);
-			Marshal.ReleaseComObject(photo);
+			if(Marshal.IsComObject(photo)) Marshal.ReleaseComObject(photo);
 			return image;
 		}
 
@@ -172,7 +172,7 @@ namespace PresenceItem
 			ScalePhoto(size, photo);
 
 			Image image = Image.FromHbitmap(photo.Hbitmap);
-			Marshal.ReleaseComObject(photo);
+			if(Marshal.IsComObject(photo)) Marshal.ReleaseComObject(photo);
 			return image;
 		}
 
@@ -199,8 +199,8 @@ namespace PresenceItem
 			JPEG jpeg = new JPEGClass();
 			Collabrary.Buffer buf = jpeg.Compress(p);
 			sd[picturePath] = buf;
-			Marshal.ReleaseComObject(p);
-			Marshal.ReleaseComObject(jpeg);
+			if(Marshal.IsComObject(p)) Marshal.ReleaseComObject(p);
+			if(Marshal.IsComObject(jpeg)) Marshal.ReleaseComObject(jpeg);
 		}
 
 		// The status of the user (Online, away, busy).
@@ -442,7 +442,7 @@ namespace PresenceItem
 			{
 				// After this, GetImage and GetPicture no longer have a fallback picture, so they
 				// must not be called once the item is stopped.
-				Marshal.ReleaseComObject(this.defaultPicture);
+				if(Marshal.IsComObject(this.defaultPicture)) Marshal.ReleaseComObject(this.defaultPicture);
 				this.defaultPicture = null;
 			}
 
