@@ -160,6 +160,7 @@ namespace CommunityBar
 			if( mainModel.ContactsMode )
 				contacts = new ContactsSection( mainModel );
 
+			disconnectedButton.Text = "Disconnected. Connect?";
 			disconnectedButton.Visible = true;
 			disconnectedButton.Enabled = true;
 		}	

@@ -22,8 +22,8 @@ namespace CommunityBar
 			// This call is required by the Windows.Forms Form Designer.
 			InitializeComponent();
 			this.Group = clGroup;
-			// Counted once in InitOfflineContactCount. contacts_Changed only redraws the label
-			// from this count and does not recount.
+			// Counted first in InitOfflineContactCount. contacts_Changed then takes the count from
+			// the tooltip, which handles the same list events first.
 			contactCount = 0;
 			contactList = clGroup.ContactList;
 			
@@ -86,8 +86,8 @@ namespace CommunityBar
 		
 		public void AddOfflineContact()
 		{
-			// Neither this method nor RemoveOfflineContact refreshes the label. The new count
-			// shows on the next list event.
+			// Neither this method nor RemoveOfflineContact refreshes the label. The next list
+			// event takes the count from the tooltip.
 			contactCount++;
 		}
 		
@@ -130,6 +130,7 @@ namespace CommunityBar
 		
 		private void contacts_Changed(object sender, PersonEventArgs e)
 		{
+			contactCount = tooltip.OfflineCount;
 			UpdateLabel();
 		}
 	}

@@ -116,7 +116,7 @@ namespace CommunityBar
 			invitation = null;
 		}
 
-		private void AddItemView(Item item)
+		private void AddItemView(CbModel.Item item)
 		{
 			if (!itemModelToView.Contains(item))
 			{
