@@ -203,7 +203,10 @@ namespace GroupLab.Networking
 				ThreadPool.QueueUserWorkItem(delegate { action(); });
 		}
 
-		/// <summary>Sends one request and waits until this copy has applied the server's answer to it.</summary>
+		/// <summary>
+		/// Sends one request and waits until this copy has applied the server's answer to it. Without a
+		/// connection the request is dropped: Disconnected tells the owner that changes no longer go out.
+		/// </summary>
 		private void Send(byte op, string path, byte[] value)
 		{
 			int number;
@@ -212,7 +215,7 @@ namespace GroupLab.Networking
 				lock(copy)
 				{
 					if(!connected)
-						throw new InvalidOperationException("The shared dictionary is not connected.");
+						return;
 					number = ++sent;
 				}
 				try
@@ -223,9 +226,9 @@ namespace GroupLab.Networking
 						DictionaryServer.WriteBlob(writer, value);
 					writer.Flush();
 				}
-				catch(IOException e)
+				catch(IOException)
 				{
-					throw new InvalidOperationException("The shared dictionary is not connected.", e);
+					return;
 				}
 			}
 			DateTime end = DateTime.UtcNow + answerTimeout;
@@ -235,7 +238,7 @@ namespace GroupLab.Networking
 				{
 					TimeSpan left = end - DateTime.UtcNow;
 					if(!connected)
-						throw new InvalidOperationException("The shared dictionary is not connected.");
+						return;
 					if(left <= TimeSpan.Zero)
 						throw new InvalidOperationException("The server did not answer.");
 					Monitor.Wait(copy, left);

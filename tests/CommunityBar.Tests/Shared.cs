@@ -67,8 +67,11 @@ namespace CommunityBar.Tests
 			}
 		}
 
-		/// <summary>Answers the next modal dialog, such as a message box, with the given result.</summary>
-		public static void Answer(DialogResult result)
+		/// <summary>
+		/// Answers the next modal dialog, such as a message box, with the given result, after filling
+		/// it in where a fill is given.
+		/// </summary>
+		public static void Answer(DialogResult result, Action<Form> fill = null)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
@@ -78,11 +81,21 @@ namespace CommunityBar.Tests
 					if(f.Modal)
 					{
 						timer.Dispose();
+						if(fill != null)
+							fill(f);
 						f.DialogResult = result;
 						break;
 					}
 			};
 			timer.Start();
+		}
+
+		public static T OpenForm<T>() where T : Form
+		{
+			foreach(Form f in Application.OpenForms)
+				if(f is T)
+					return (T)f;
+			return null;
 		}
 
 		public static T Get<T>(object o, string field)

@@ -1,0 +1,312 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+using BarInterface;
+using CbModel;
+using CommunityBar;
+using GroupLab.Networking;
+using Xunit;
+
+namespace CommunityBar.Tests
+{
+	/// <summary>
+	/// The bar program as people use it: each User is the program's own window and model.
+	/// </summary>
+	public class BarTests : IDisposable
+	{
+		private ArrayList users = new ArrayList();
+
+		private User LogIn(string name, string url = null)
+		{
+			User user = new User(name + Guid.NewGuid().ToString("N").Substring(0, 6), false, url);
+			users.Add(user);
+			return user;
+		}
+
+		public void Dispose()
+		{
+			foreach(User user in users)
+				user.Dispose();
+			foreach(Form f in new ArrayList(Application.OpenForms))
+				f.Dispose();
+		}
+
+		private static int Count(Group group, string type)
+		{
+			int n = 0;
+			foreach(ItemItem i in User.Items(group))
+				if(Shared.Get<CbModel.Item>(i, "modelItem").ToString() == type)
+					n++;
+			return n;
+		}
+
+		private static ItemItem Find(Group group, string type, User owner)
+		{
+			foreach(ItemItem i in User.Items(group))
+			{
+				CbModel.Item m = Shared.Get<CbModel.Item>(i, "modelItem");
+				if(m.ToString() == type && m.Owner.Key == owner.Model.Owner.Key)
+					return i;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheBarConnectsAndOffersToConnectAgainWhileTheServerIsAway()
+		{
+			DictionaryServer server = new DictionaryServer(0);
+			server.Start();
+			User ann = LogIn("ann", "tcp://127.0.0.1:" + server.Port);
+			Button button = Shared.Get<Button>(ann.Bar, "disconnectedButton");
+			PlacesSection first = ann.Places;
+			Assert.True(ann.Bar.Controls.Contains(first));
+			Assert.False(button.Visible);
+
+			server.Stop();
+			Shared.Until(() => button.Enabled);
+			Assert.Equal("Disconnected. Connect?", button.Text);
+			Assert.False(ann.Bar.Controls.Contains(first));
+			button.PerformClick();
+			Assert.True(button.Enabled && button.Visible);
+
+			server = new DictionaryServer(server.Port);
+			server.Start();
+			button.PerformClick();
+			Shared.Until(() => ann.Bar.Controls.Contains(ann.Places) && ann.Model.Owner.Status == "Online");
+			server.Stop();
+		}
+
+		[Fact]
+		public void APlaceMadeInTheTooltipIsJoinedAndSeenByTheOtherBar()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Kitchen" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			Assert.True(ann.PlaceList.GetItemChecked(ann.IndexOf(name)));
+			Assert.True(ann.Model.Owner.IsSubscribed(place));
+
+			bob.Tick(name, true);
+			Shared.Until(() => bob.Group(name) != null && place.NumPeople == 2);
+			Assert.True(bob.PlaceList.GetItemChecked(bob.IndexOf(name)));
+
+			bob.Tick(name, false);
+			Shared.Until(() => bob.Group(name) == null && place.NumPeople == 1);
+		}
+
+		[Fact]
+		public void UntickingAsTheLastMemberAsksWhetherToDeleteThePlace()
+		{
+			User ann = LogIn("ann");
+			string name = "Attic" + Guid.NewGuid();
+			ann.CreatePlace(name);
+			Shared.Answer(DialogResult.No);
+			ann.Tick(name, false);
+			Shared.Until(() => ann.Group(name) == null);
+			Assert.True(ann.IndexOf(name) >= 0);
+
+			ann.Tick(name, true);
+			Shared.Until(() => ann.Group(name) != null);
+			Shared.Answer(DialogResult.Yes);
+			ann.Tick(name, false);
+			Shared.Until(() => ann.IndexOf(name) < 0 && ann.Group(name) == null);
+		}
+
+		[Fact]
+		public void APlacesTooltipListsMembersAddsItemsRescalesThemAndOpensAWindow()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Hall" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			bob.Tick(name, true);
+			PlaceGroup group = ann.Group(name);
+			PlaceTooltipView view = (PlaceTooltipView)group.GetTooltipView();
+			ListBox online = Shared.Get<ListBox>(view, "onlineMemberListBox");
+			ListBox offline = Shared.Get<ListBox>(view, "offlineMemberListBox");
+			Shared.Until(() => online.Items.Count == 2);
+
+			bob.Model.Stop();
+			Shared.Until(() => online.Items.Count == 1 && offline.Items.Count == 1);
+			Assert.Equal(bob.Model.UserName, offline.Items[0].ToString());
+
+			foreach(Control c in Shared.Get<Panel>(view, "menuPanel").Controls)
+				if(c.Text == "Chat")
+					((Button)c).PerformClick();
+			Shared.Until(() => Count(group, "Chat") == 1);
+			ItemItem chat = Find(group, "Chat", ann);
+			Assert.Equal(50, chat.UserFocus);
+
+			TrackBar focus = Shared.Get<TrackBar>(view, "focusBar");
+			focus.Value = 8;
+			Shared.Call(view, "trackBar1_Scroll", null, EventArgs.Empty);
+			Assert.Equal(80, place.Focus);
+			Assert.Equal(80, chat.UserFocus);
+
+			view.Maximise();
+			Form window = Shared.Get<Form>(group, "separate");
+			Assert.True(window.Visible);
+		}
+
+		[Fact]
+		public void AnItemShowsItsTileAndItsOwnersTooltipAndOpensItsWindow()
+		{
+			User ann = LogIn("ann");
+			string name = "Den" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			place.CreateItem("Chat");
+			PlaceGroup group = ann.Group(name);
+			Shared.Until(() => Count(group, "Chat") == 1);
+			ItemItem chat = Find(group, "Chat", ann);
+			Assert.IsType<ChatItem.Tile>(chat.GetView(50));
+
+			TooltipView tooltip = chat.GetTooltipView();
+			string title = "";
+			foreach(Control c in Shared.Get<Panel>(tooltip, "titlePanel").Controls)
+				title += c.Text;
+			Assert.Contains(ann.Model.UserName, title);
+			Assert.IsType<ChatItem.Transient>(Shared.Get<Panel>(tooltip, "itemPanel").Controls[0]);
+			tooltip.Maximise();
+			Assert.NotNull(Shared.OpenForm<ChatItem.Separate>());
+		}
+
+		[Fact]
+		public void NewActivityRaisesAnItemAndLookingAtItLowersIt()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Porch" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			place.CreateItem("Chat");
+			bob.Tick(name, true);
+			PlaceGroup annGroup = ann.Group(name);
+			Shared.Until(() => Count(annGroup, "Chat") == 1 && bob.Group(name) != null && Count(bob.Group(name), "Chat") == 1);
+			ItemItem annChat = Find(annGroup, "Chat", ann);
+
+			TooltipView tooltip = Find(bob.Group(name), "Chat", ann).GetTooltipView();
+			ChatItem.Transient t = (ChatItem.Transient)Shared.Get<Panel>(tooltip, "itemPanel").Controls[0];
+			Shared.Get<RichTextBox>(t, "sendMsgBox").Text = "hi";
+			Shared.Get<Button>(t, "sendBtn").PerformClick();
+			Shared.Until(() => annChat.UserFocus == 70);
+
+			annChat.GetTooltipView();
+			Assert.Equal(50, annChat.UserFocus);
+		}
+
+		[Fact]
+		public void ClosingAnItemDeletesItAskingFirstWhenSomeoneElsePostedIt()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Shed" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			bob.Tick(name, true);
+			Shared.Until(() => bob.Group(name) != null);
+			bob.Group(name).Place.CreateItem("Chat");
+			place.CreateItem("Chat");
+			PlaceGroup group = ann.Group(name);
+			Shared.Until(() => Count(group, "Chat") == 2);
+
+			Shared.Call(Find(group, "Chat", ann), "closeButton_Click", null, EventArgs.Empty);
+			Shared.Until(() => Count(group, "Chat") == 1 && Count(bob.Group(name), "Chat") == 1);
+
+			Shared.Answer(DialogResult.No);
+			Shared.Call(Find(group, "Chat", bob), "closeButton_Click", null, EventArgs.Empty);
+			Shared.Settle();
+			Assert.Equal(1, Count(group, "Chat"));
+			Shared.Answer(DialogResult.Yes);
+			Shared.Call(Find(group, "Chat", bob), "closeButton_Click", null, EventArgs.Empty);
+			Shared.Until(() => Count(group, "Chat") == 0 && Count(bob.Group(name), "Chat") == 0);
+		}
+
+		[Fact]
+		public void EachMembersPresenceIsMadeOnceWhenTheyEnterAndGoesWhenTheyLeave()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Yard" + Guid.NewGuid();
+			ann.CreatePlace(name);
+			PlaceGroup group = ann.Group(name);
+			Shared.Until(() => Count(group, "Presence") == 1);
+			bob.Tick(name, true);
+			Shared.Until(() => Count(group, "Presence") == 2);
+
+			bob.Dispose();
+			users.Remove(bob);
+			bob = new User(bob.Model.UserName);
+			users.Add(bob);
+			Shared.Until(() => bob.Group(name) != null);
+			Shared.Settle();
+			Assert.Equal(2, Count(group, "Presence"));
+			Assert.Equal(2, Count(bob.Group(name), "Presence"));
+
+			bob.Tick(name, false);
+			Shared.Until(() => Count(group, "Presence") == 1);
+			Assert.NotNull(Find(group, "Presence", ann));
+		}
+
+		[Fact]
+		public void AnInvitationShowsAsAGroupAndTickingThePlaceJoinsIt()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string shared = "Lobby" + Guid.NewGuid(), other = "Loft" + Guid.NewGuid();
+			ann.CreatePlace(shared);
+			bob.Tick(shared, true);
+			ann.CreatePlace(other);
+			Shared.Until(() => Find(ann.Group(shared), "Presence", bob) != null);
+			Invite(Find(ann.Group(shared), "Presence", bob), other);
+
+			Shared.Until(() => bob.Group(other) != null);
+			ItemItem invitation = (ItemItem)Assert.Single(User.Items(bob.Group(other)));
+			Assert.Equal(ann.Model.UserName + " invited you to " + other, invitation.GetView(50).Text);
+
+			bob.Tick(other, true);
+			Shared.Until(() => Count(bob.Group(other), "Presence") == 2);
+			Assert.Equal(0, Count(bob.Group(other), "invitation"));
+			Assert.True(bob.Model.Owner.IsSubscribed(bob.Group(other).Place));
+		}
+
+		[Fact]
+		public void ClosingAnInvitationDeclinesIt()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string shared = "Cellar" + Guid.NewGuid(), other = "Tower" + Guid.NewGuid();
+			ann.CreatePlace(shared);
+			bob.Tick(shared, true);
+			CbModel.Place place = ann.CreatePlace(other);
+			Shared.Until(() => Find(ann.Group(shared), "Presence", bob) != null);
+			Invite(Find(ann.Group(shared), "Presence", bob), other);
+			Shared.Until(() => bob.Group(other) != null);
+
+			Shared.Answer(DialogResult.Yes);
+			Shared.Call(User.Items(bob.Group(other))[0], "closeButton_Click", null, EventArgs.Empty);
+			Shared.Until(() => bob.Group(other) == null);
+			Assert.False(bob.Model.Owner.IsInvited(place));
+			Assert.Equal(1, place.NumPeople);
+		}
+
+		/// <summary>Invites the presence item's owner to the place, from its transient view.</summary>
+		private static void Invite(ItemItem presence, string place)
+		{
+			Panel itemPanel = Shared.Get<Panel>(presence.GetTooltipView(), "itemPanel");
+			PresenceItem.SlaveTransient slave = (PresenceItem.SlaveTransient)itemPanel.Controls[0];
+			Shared.Get<Button>(slave, "inviteBtn").PerformClick();
+			PresenceItem.InviteForm form = Shared.OpenForm<PresenceItem.InviteForm>();
+			ListBox list = Shared.Get<ListBox>(form, "placeListBox");
+			for(int i = 0; i < list.Items.Count; i++)
+				if(list.Items[i].ToString() == place)
+					list.SelectedIndex = i;
+			Shared.Get<Button>(form, "okBtn").PerformClick();
+		}
+
+		[Fact]
+		public void TheItemTypesAreTheItemsBesideTheProgramLessPresenceAndInvitations()
+		{
+			User ann = LogIn("ann");
+			Assert.Equal(new object[] { "Chat" }, new ArrayList(ann.Model.ItemTypes).ToArray());
+		}
+	}
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using BarInterface;
+using CbModel;
+using CommunityBar;
+using Bar = CommunityBar.CommunityBar;
+
+namespace CommunityBar.Tests
+{
+	/// <summary>
+	/// A person running the bar: the program's own window and model, logged in through its dialog,
+	/// against the tests' server unless given another.
+	/// </summary>
+	class User : IDisposable
+	{
+		public Bar Bar;
+		public MainModel Model;
+
+		public User(string name, bool contactsMode = false, string url = null)
+		{
+			Bar = new Bar();
+			Model = Shared.Get<MainModel>(Bar, "mainModel");
+			Model.Url = url ?? Shared.Url;
+			if(contactsMode)
+			{
+				// As the bar's constructor does when the config file says so.
+				Model.ContactsMode = true;
+				typeof(Bar).GetField("contacts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Bar, new ContactsSection(Model));
+			}
+			Shared.Answer(DialogResult.OK, f => Shared.Get<TextBox>(f, "nameTextBox").Text = name);
+			Bar.Show();
+			Shared.Settle();
+		}
+
+		public PlacesSection Places
+		{
+			get { return Shared.Get<PlacesSection>(Bar, "places"); }
+		}
+
+		/// <summary>The places section's groups whose title is the place's name.</summary>
+		public PlaceGroup Group(string place)
+		{
+			foreach(Group g in Shared.Get<ArrayList>(Places, "groups"))
+				if(g.Title == place)
+					return (PlaceGroup)g;
+			return null;
+		}
+
+		public static ArrayList Items(Group group)
+		{
+			return Shared.Get<ArrayList>(group, "items");
+		}
+
+		public CbModel.Place CreatePlace(string name)
+		{
+			PlacesTooltipView view = (PlacesTooltipView)Places.GetTooltipView();
+			Shared.Get<TextBox>(view, "newPlaceTextBox").Text = name;
+			Shared.Call(view, "newPlaceTextBox_KeyUp", null, new KeyEventArgs(Keys.Enter));
+			Shared.Until(() => Group(name) != null);
+			return Group(name).Place;
+		}
+
+		/// <summary>Ticks or unticks the place in the places tooltip's list.</summary>
+		public void Tick(string place, bool check)
+		{
+			CheckedListBox list = PlaceList;
+			Shared.Until(() => IndexOf(place) >= 0);
+			list.SetItemChecked(IndexOf(place), check);
+		}
+
+		public CheckedListBox PlaceList
+		{
+			get { return Shared.Get<CheckedListBox>(Places.GetTooltipView(), "placeList"); }
+		}
+
+		public int IndexOf(string place)
+		{
+			CheckedListBox list = PlaceList;
+			for(int i = 0; i < list.Items.Count; i++)
+				if(list.Items[i].ToString() == place)
+					return i;
+			return -1;
+		}
+
+		public void Dispose()
+		{
+			Model.Stop();
+			Bar.Dispose();
+		}
+	}
+}
