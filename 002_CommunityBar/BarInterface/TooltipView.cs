@@ -24,6 +24,9 @@ namespace BarInterface
 
 		public TooltipView()
 		{
+			// The views' buttons are 18 pixels high: at 8 points their text still fits there.
+			this.Font = new Font( this.Font.FontFamily, 8f );
+
 			titleLabel = new Label();
 			titleLabel.Dock = DockStyle.Fill;
 			titleLabel.TextAlign = ContentAlignment.MiddleLeft;
