@@ -13,23 +13,10 @@ namespace CommunityBar.Tests
 	/// <summary>
 	/// The bar program as people use it: each User is the program's own window and model.
 	/// </summary>
-	public class BarTests : IDisposable
+	public class BarTests : UsersTest
 	{
-		private ArrayList users = new ArrayList();
-
-		private User LogIn(string name, string url = null)
+		public BarTests() : base(false)
 		{
-			User user = new User(name + Guid.NewGuid().ToString("N").Substring(0, 6), false, url);
-			users.Add(user);
-			return user;
-		}
-
-		public void Dispose()
-		{
-			foreach(User user in users)
-				user.Dispose();
-			foreach(Form f in new ArrayList(Application.OpenForms))
-				f.Dispose();
 		}
 
 		private static int Count(Group group, string type)
@@ -232,10 +219,7 @@ namespace CommunityBar.Tests
 			bob.Tick(name, true);
 			Shared.Until(() => Count(group, "Presence") == 2);
 
-			bob.Dispose();
-			users.Remove(bob);
-			bob = new User(bob.Model.UserName);
-			users.Add(bob);
+			bob = LogInAgain(bob);
 			Shared.Until(() => bob.Group(name) != null);
 			Shared.Settle();
 			Assert.Equal(2, Count(group, "Presence"));

@@ -198,7 +198,7 @@ namespace CommunityBar.Tests
 			places.SelectedIndex = 0;
 			Shared.Get<Button>(invite, "okBtn").PerformClick();
 			Map invitation = null;
-			foreach(SharedDictionary.Entry e in (System.Collections.IEnumerable)ann[other + "/invited/?"])
+			foreach(SharedDictionary.Entry e in (System.Collections.IEnumerable)bob[other + "/invited/?"])
 				invitation = (Map)e.Value;
 			Assert.Equal("invitation", invitation["type"]);
 			Assert.Equal(bobKey, invitation["inviter"]);

@@ -12,7 +12,7 @@ namespace CommunityBar.Tests
 	/// A person running the bar: the program's own window and model, logged in through its dialog,
 	/// against the tests' server unless given another.
 	/// </summary>
-	class User : IDisposable
+	public class User : IDisposable
 	{
 		public Bar Bar;
 		public MainModel Model;
@@ -87,6 +87,52 @@ namespace CommunityBar.Tests
 		{
 			Model.Stop();
 			Bar.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Tests with people running the bar. Names get a suffix of this run; whoever is still logged
+	/// in at the end logs out.
+	/// </summary>
+	public abstract class UsersTest : IDisposable
+	{
+		private ArrayList users = new ArrayList();
+		private bool contactsMode;
+
+		protected UsersTest(bool contactsMode)
+		{
+			this.contactsMode = contactsMode;
+		}
+
+		protected User LogIn(string name, string url = null)
+		{
+			User user = new User(name + Guid.NewGuid().ToString("N").Substring(0, 6), contactsMode, url);
+			users.Add(user);
+			return user;
+		}
+
+		/// <summary>Closes the user's bar.</summary>
+		protected void LogOut(User user)
+		{
+			user.Dispose();
+			users.Remove(user);
+		}
+
+		/// <summary>Closes the user's bar and starts another under the same name.</summary>
+		protected User LogInAgain(User user)
+		{
+			LogOut(user);
+			User again = new User(user.Model.UserName, contactsMode);
+			users.Add(again);
+			return again;
+		}
+
+		public void Dispose()
+		{
+			foreach(User user in users)
+				user.Dispose();
+			foreach(Form f in new ArrayList(Application.OpenForms))
+				f.Dispose();
 		}
 	}
 }
