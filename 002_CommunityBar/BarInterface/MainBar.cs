@@ -114,11 +114,11 @@ namespace BarInterface
 			{
 				if( IsOver( s.titleLabel, p ) )
 					return s.titleLabel;
-				foreach( Group g in s.groups )
+				foreach( Group g in s.children )
 				{
 					if( IsOver( g.titleLabel, p ) )
 						return g.titleLabel;
-					foreach( Item i in g.items )
+					foreach( Item i in g.children )
 						if( IsOver( i, p ) )
 							return i;
 				}
@@ -137,10 +137,8 @@ namespace BarInterface
 			TooltipView view;
 			if( target is Item )
 				view = ((Item) target).GetTooltipView();
-			else if( target.Parent is Group )
-				view = ((Group) target.Parent).GetTooltipView();
 			else
-				view = ((Section) target.Parent).GetTooltipView();
+				view = ((TitledStack) target.Parent).GetTooltipView();
 
 			hovered = target;
 			tooltipWindow = new TooltipWindow( view, this.Left, y );

@@ -27,7 +27,7 @@ namespace CommunityBar.Tests
 
 		private static ContactListGroup Group(User user, string list)
 		{
-			foreach(Group g in Shared.Get<ArrayList>(Contacts(user), "groups"))
+			foreach(Group g in Shared.Get<ArrayList>(Contacts(user), "children"))
 				if(g.Title == list)
 					return (ContactListGroup)g;
 			return null;

@@ -41,7 +41,7 @@ namespace CommunityBar.Tests
 		/// <summary>The places section's groups whose title is the place's name.</summary>
 		public PlaceGroup Group(string place)
 		{
-			foreach(Group g in Shared.Get<ArrayList>(Places, "groups"))
+			foreach(Group g in Shared.Get<ArrayList>(Places, "children"))
 				if(g.Title == place)
 					return (PlaceGroup)g;
 			return null;
@@ -49,7 +49,7 @@ namespace CommunityBar.Tests
 
 		public static ArrayList Items(Group group)
 		{
-			return Shared.Get<ArrayList>(group, "items");
+			return Shared.Get<ArrayList>(group, "children");
 		}
 
 		public CbModel.Place CreatePlace(string name)
