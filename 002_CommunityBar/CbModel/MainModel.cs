@@ -330,6 +330,9 @@ namespace CbModel
 		private void sd_Disconnected(object sender, EventArgs e)
 		{
 			Drop();
+			// The items of a lost connection stop too, so that none keeps its camera or timers.
+			foreach (Item item in items.Values)
+				item.StopItem();
 			sd = null;
 			OnStopped();
 		}

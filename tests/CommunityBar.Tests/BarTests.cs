@@ -49,10 +49,15 @@ namespace CommunityBar.Tests
 			PlacesSection first = ann.Places;
 			Assert.True(ann.Bar.Controls.Contains(first));
 			Assert.False(button.Visible);
+			ann.CreatePlace("Room");
+			Shared.Until(() => Count(ann.Group("Room"), "Presence") == 1);
+			CbModel.Item presence = Shared.Get<CbModel.Item>(User.Items(ann.Group("Room"))[0], "modelItem");
+			Assert.NotNull(Shared.Get<Collabrary.Camera>(Shared.Get<SideItem.IItem>(presence, "item"), "camera"));
 
 			server.Stop();
 			Shared.Until(() => button.Enabled);
 			Assert.Equal("Disconnected. Connect?", button.Text);
+			Assert.Null(Shared.Get<Collabrary.Camera>(Shared.Get<SideItem.IItem>(presence, "item"), "camera"));
 			Assert.False(ann.Bar.Controls.Contains(first));
 			button.PerformClick();
 			Assert.True(button.Enabled && button.Visible);
