@@ -12,37 +12,10 @@ namespace CommunityBar.Tests
 	/// Two people, each with a dictionary of their own on the server, sharing one place with a Chat
 	/// item in it.
 	/// </summary>
-	public class ChatTests : IDisposable
+	public class ChatTests : TwoPeopleTest
 	{
-		private Form ui = new Form();
-		private SharedDictionary ann, bob;
-		private string annKey, bobKey, placeKey, itemKey;
-
-		public ChatTests()
+		public ChatTests() : base("Chat")
 		{
-			ann = Shared.Open(ui);
-			bob = Shared.Open(ui);
-			annKey = Shared.NewKey("/users");
-			bobKey = Shared.NewKey("/users");
-			ann[annKey] = "Ann";
-			ann[annKey + "/online"] = true;
-			bob[bobKey] = "Bob";
-			placeKey = Shared.NewKey("/places");
-			ann[placeKey] = "Kitchen";
-			ann[placeKey + "/member/ann"] = annKey;
-			itemKey = placeKey + "/items/chat";
-			Map item = new Map();
-			item["type"] = "Chat";
-			item["owner"] = annKey;
-			item["place"] = placeKey;
-			ann[itemKey] = item;
-		}
-
-		public void Dispose()
-		{
-			ann.Close();
-			bob.Close();
-			ui.Dispose();
 		}
 
 		private Chat Start(SharedDictionary sd, string userKey)

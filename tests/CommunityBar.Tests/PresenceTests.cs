@@ -15,55 +15,23 @@ namespace CommunityBar.Tests
 	/// Ann's presence item in a place, seen by Ann (the master) and by Bob, each through a dictionary
 	/// of their own.
 	/// </summary>
-	public class PresenceTests : IDisposable
+	public class PresenceTests : TwoPeopleTest
 	{
-		private Form ui = new Form();
-		private SharedDictionary ann, bob;
-		private string annKey, bobKey, placeKey, itemKey;
 		private Presence annPresence, bobPresence;
 
-		public PresenceTests()
+		public PresenceTests() : base("Presence")
 		{
-			ann = Shared.Open(ui);
-			bob = Shared.Open(ui);
-			annKey = Shared.NewKey("/users");
-			bobKey = Shared.NewKey("/users");
-			ann[annKey] = "Ann";
-			bob[bobKey] = "Bob";
-			placeKey = Shared.NewKey("/places");
-			ann[placeKey] = "Kitchen";
-			ann[placeKey + "/member/ann"] = annKey;
-			itemKey = placeKey + "/items/presence";
-			Map item = new Map();
-			item["type"] = "Presence";
-			item["owner"] = annKey;
-			item["place"] = placeKey;
-			ann[itemKey] = item;
 			annPresence = new Presence();
 			annPresence.StartItem(ann, itemKey, true, annKey);
 			bobPresence = new Presence();
 			bobPresence.StartItem(bob, itemKey, false, bobKey);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			annPresence.StopItem();
 			bobPresence.StopItem();
-			foreach(Form f in new FormCollectionCopy())
-				f.Dispose();
-			ann.Close();
-			bob.Close();
-			ui.Dispose();
-		}
-
-		/// <summary>Open forms other than the test's own, closed after each test.</summary>
-		private class FormCollectionCopy : System.Collections.ArrayList
-		{
-			public FormCollectionCopy()
-			{
-				foreach(Form f in Application.OpenForms)
-					Add(f);
-			}
+			base.Dispose();
 		}
 
 		private void SetNimbus(int nimbus)

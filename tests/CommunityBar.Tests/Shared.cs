@@ -120,4 +120,44 @@ namespace CommunityBar.Tests
 			throw new MissingMethodException(o.GetType().Name, method);
 		}
 	}
+
+	/// <summary>
+	/// Ann and Bob, each with a dictionary of their own on the server, and Ann's item of the given
+	/// type in a place she is a member of.
+	/// </summary>
+	public abstract class TwoPeopleTest : IDisposable
+	{
+		protected Form ui = new Form();
+		protected SharedDictionary ann, bob;
+		protected string annKey, bobKey, placeKey, itemKey;
+
+		protected TwoPeopleTest(string type)
+		{
+			ann = Shared.Open(ui);
+			bob = Shared.Open(ui);
+			annKey = Shared.NewKey("/users");
+			bobKey = Shared.NewKey("/users");
+			ann[annKey] = "Ann";
+			ann[annKey + "/online"] = true;
+			bob[bobKey] = "Bob";
+			placeKey = Shared.NewKey("/places");
+			ann[placeKey] = "Kitchen";
+			ann[placeKey + "/member/ann"] = annKey;
+			itemKey = placeKey + "/items/" + type;
+			Map item = new Map();
+			item["type"] = type;
+			item["owner"] = annKey;
+			item["place"] = placeKey;
+			ann[itemKey] = item;
+		}
+
+		public virtual void Dispose()
+		{
+			foreach(Form f in new System.Collections.ArrayList(Application.OpenForms))
+				f.Dispose();
+			ann.Close();
+			bob.Close();
+			ui.Dispose();
+		}
+	}
 }
