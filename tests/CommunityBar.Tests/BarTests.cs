@@ -111,8 +111,7 @@ namespace CommunityBar.Tests
 			User ann = LogIn("ann");
 			User bob = LogIn("bob");
 			string name = "Hall" + Guid.NewGuid();
-			CbModel.Place place = ann.CreatePlace(name);
-			bob.Tick(name, true);
+			CbModel.Place place = Share(ann, bob, name);
 			PlaceGroup group = ann.Group(name);
 			PlaceTooltipView view = (PlaceTooltipView)group.GetTooltipView();
 			ListBox online = Shared.Get<ListBox>(view, "onlineMemberListBox");
@@ -192,9 +191,7 @@ namespace CommunityBar.Tests
 			User ann = LogIn("ann");
 			User bob = LogIn("bob");
 			string name = "Shed" + Guid.NewGuid();
-			CbModel.Place place = ann.CreatePlace(name);
-			bob.Tick(name, true);
-			Shared.Until(() => bob.Group(name) != null);
+			CbModel.Place place = Share(ann, bob, name);
 			bob.Group(name).Place.CreateItem("Chat");
 			place.CreateItem("Chat");
 			PlaceGroup group = ann.Group(name);
@@ -241,8 +238,7 @@ namespace CommunityBar.Tests
 			User ann = LogIn("ann");
 			User bob = LogIn("bob");
 			string shared = "Lobby" + Guid.NewGuid(), other = "Loft" + Guid.NewGuid();
-			ann.CreatePlace(shared);
-			bob.Tick(shared, true);
+			Share(ann, bob, shared);
 			ann.CreatePlace(other);
 			Shared.Until(() => Find(ann.Group(shared), "Presence", bob) != null);
 			Invite(Find(ann.Group(shared), "Presence", bob), other);
@@ -263,8 +259,7 @@ namespace CommunityBar.Tests
 			User ann = LogIn("ann");
 			User bob = LogIn("bob");
 			string shared = "Cellar" + Guid.NewGuid(), other = "Tower" + Guid.NewGuid();
-			ann.CreatePlace(shared);
-			bob.Tick(shared, true);
+			Share(ann, bob, shared);
 			CbModel.Place place = ann.CreatePlace(other);
 			Shared.Until(() => Find(ann.Group(shared), "Presence", bob) != null);
 			Invite(Find(ann.Group(shared), "Presence", bob), other);
@@ -275,6 +270,15 @@ namespace CommunityBar.Tests
 			Shared.Until(() => bob.Group(other) == null);
 			Assert.False(bob.Model.Owner.IsInvited(place));
 			Assert.Equal(1, place.NumPeople);
+		}
+
+		/// <summary>The first user makes the place and the second joins it.</summary>
+		private static CbModel.Place Share(User maker, User joiner, string name)
+		{
+			CbModel.Place place = maker.CreatePlace(name);
+			joiner.Tick(name, true);
+			Shared.Until(() => joiner.Group(name) != null);
+			return place;
 		}
 
 		/// <summary>Invites the presence item's owner to the place, from its transient view.</summary>
