@@ -18,6 +18,7 @@ namespace CbModel
 		private Person owner;
 		private bool master;
 		private IItem item;
+		private bool stopped;
 		/// <summary>
 		/// True when the item changed since the user last looked at it.
 		/// </summary>
@@ -81,8 +82,15 @@ namespace CbModel
 			item.SeparateItem();
 		}
 
+		/// <summary>
+		/// Stops the item once, however often it is asked: both the place's group and a lost
+		/// connection ask.
+		/// </summary>
 		public void StopItem()
 		{
+			if (stopped)
+				return;
+			stopped = true;
 			item.StopItem();
 		}
 

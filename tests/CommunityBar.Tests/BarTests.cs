@@ -70,6 +70,26 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void ABarWhosePlaceWasLeftStillStopsWhenItsServerGoes()
+		{
+			DictionaryServer server = new DictionaryServer(0);
+			server.Start();
+			User ann = LogIn("ann", "tcp://127.0.0.1:" + server.Port);
+			string name = "Study" + Guid.NewGuid();
+			ann.CreatePlace(name);
+			Shared.Until(() => Count(ann.Group(name), "Presence") == 1);
+			Shared.Answer(DialogResult.No);
+			ann.Tick(name, false);
+			Shared.Until(() => ann.Group(name) == null);
+			bool stopped = false;
+			ann.Model.Stopped += delegate { stopped = true; };
+
+			server.Stop();
+			Shared.Until(() => stopped);
+			Assert.Equal("Disconnected. Connect?", Shared.Get<Button>(ann.Bar, "disconnectedButton").Text);
+		}
+
+		[Fact]
 		public void APlaceMadeInTheTooltipIsJoinedAndSeenByTheOtherBar()
 		{
 			User ann = LogIn("ann");
