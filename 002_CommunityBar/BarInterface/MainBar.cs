@@ -147,8 +147,10 @@ namespace BarInterface
 
 		private void HideTooltip()
 		{
+			// Disposed rather than closed: Mono ignores Close() on a form while a modal dialog is
+			// up, and the window would stay for good.
 			if( tooltipWindow != null )
-				tooltipWindow.Close();
+				tooltipWindow.Dispose();
 			tooltipWindow = null;
 			hovered = null;
 		}

@@ -90,6 +90,34 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void ATooltipHiddenWhileADialogIsUpLeavesNoWindowBehind()
+		{
+			User ann = LogIn("ann");
+			Cursor.Position = Shared.Get<Label>(ann.Places, "titleLabel").PointToScreen(new Point(5, 5));
+			Shared.Until(() => Shared.Get<Form>(ann.Bar, "tooltipWindow") != null);
+			Form tooltip = Shared.Get<Form>(ann.Bar, "tooltipWindow");
+
+			// The pointer leaves while the dialog is up, and the dialog goes once the bar has
+			// hidden the tooltip.
+			Form dialog = new Form();
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				Cursor.Position = Point.Empty;
+				if(Shared.Get<Form>(ann.Bar, "tooltipWindow") == null)
+				{
+					timer.Dispose();
+					dialog.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			dialog.ShowDialog();
+			Shared.Settle();
+			Assert.False(tooltip.Visible);
+		}
+
+		[Fact]
 		public void APlaceMadeInTheTooltipIsJoinedAndSeenByTheOtherBar()
 		{
 			User ann = LogIn("ann");
