@@ -63,7 +63,9 @@ namespace ChatItem {
         separate = null;
       }
       if(transients != null)
-        transients = null;
+        transients.Clear();
+      msgSub.Notified -= new SubscriptionEventHandler(msgSub_Notified);
+      msgSub.Dispose();
     }
 
     public event ChangeEventHandler ItemChanged;

@@ -31,7 +31,7 @@ namespace ChatItem {
     /// <summary>
     /// Required designer variable.
     /// </summary>
-    private System.ComponentModel.Container components = null;
+    private System.ComponentModel.Container components = new System.ComponentModel.Container();
 
     public Separate(SharedDictionary sd, string key, string currentUserKey) {
       //
@@ -75,6 +75,7 @@ namespace ChatItem {
       memberSub.Pattern = placeKey + "/member/?";
       memberSub.Notified += new SubscriptionEventHandler(memberSub_Notified);
       memberSub.EndInit();
+      components.Add(memberSub);
 
       // Each member entry's value is a user key: the key itself holds the display name, and its
       // "/online" child marks presence.
@@ -107,6 +108,7 @@ namespace ChatItem {
       onlineSub.Pattern = userKey + "/online";
       onlineSub.Notified += new SubscriptionEventHandler(onlineSub_Notified);
       onlineSub.EndInit();
+      components.Add(onlineSub);
     }
 
     /// <summary>

@@ -148,9 +148,9 @@ namespace ChatItem {
     /// focus is now.
     /// </summary>
     public void UpdateText(string sender, string message) {
-      if(UserFocus > 12)
+      if(UserFocus >= 12)
         senderLbl.Text = sender;
-      if(UserFocus > 24)
+      if(UserFocus >= 24)
         messageLbl.Text = message;
       this.sender = sender;
       this.message = message;

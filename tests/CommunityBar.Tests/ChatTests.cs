@@ -105,6 +105,25 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void AStoppedChatTakesNoMoreMessagesAndLetsItsTransientsGo()
+		{
+			Post("before");
+			Chat bobChat = Start(bob, bobKey);
+			Control tile = bobChat.GetTile(100);
+			Control transient = bobChat.GetTransientFocus(new Size(150, 150));
+			Shared.Until(() => Shared.Get<Label>(tile, "messageLbl").Text == "before");
+			int raised = 0;
+			bobChat.ItemChanged += delegate { raised++; };
+
+			bobChat.StopItem();
+			transient.Dispose();
+			Post("after");
+			Shared.Settle();
+			Assert.Equal("before", Shared.Get<Label>(tile, "messageLbl").Text);
+			Assert.Equal(0, raised);
+		}
+
+		[Fact]
 		public void TheTileShowsLessAsItsFocusShrinks()
 		{
 			Post("hi");
