@@ -71,8 +71,8 @@ namespace PresenceItem
 				this.pictureBox.Enabled = false;
 				this.pictureLbl.Visible = true;			
 			}
-			// Both branches assign Text, which raises messageBox_TextChanged and so writes that
-			// text back to presence.Message.
+			// Both branches assign Text, which raises messageBox_TextChanged. Only the enabled box
+			// writes its text back to presence.Message, so the placeholder never replaces it.
 			if (this.presence.Nimbus >= 24) {
 				this.messageBox.Enabled = true;
 				this.messageBox.Text = this.presence.Message;
@@ -254,7 +254,7 @@ namespace PresenceItem
 
 		private void messageBox_TextChanged(object sender, System.EventArgs e)
 		{
-			this.presence.Message = this.messageBox.Text;
+			if (this.messageBox.Enabled) this.presence.Message = this.messageBox.Text;
 		}
 
 		private void presence_StatusChanged(object sender, EventArgs e) {

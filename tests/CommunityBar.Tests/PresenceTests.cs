@@ -147,6 +147,18 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void TheMastersMessageOutlivesANimbusTooLowToShowIt()
+		{
+			annPresence.Message = "at lunch";
+			Shared.Until(() => annPresence.Message == "at lunch");
+			MasterTransient annTransient = (MasterTransient)annPresence.GetTransientFocus(new Size(150, 150));
+			SetNimbus(20);
+			Assert.Equal("No Message", Shared.Get<RichTextBox>(annTransient, "messageBox").Text);
+			Shared.Settle();
+			Assert.Equal("at lunch", bobPresence.Message);
+		}
+
+		[Fact]
 		public void InviteOffersTheInvitersPlacesThatTheInviteeIsNotInAndWritesTheInvitation()
 		{
 			string other = Shared.NewKey("/places");
