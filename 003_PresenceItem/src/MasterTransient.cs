@@ -292,8 +292,9 @@ namespace PresenceItem
 		}
 
 		private void MasterTransient_Paint(object sender, PaintEventArgs e) {
-			// Every repaint moves focus to the message box and selects its text, so typing
-			// replaces the message.
+			// The first paint moves focus to the message box and selects its text, so typing
+			// replaces the message. Later repaints leave the user's focus alone.
+			this.Paint-=new PaintEventHandler(MasterTransient_Paint);
 			this.Focus();
 			this.messageBox.Focus();
 			this.messageBox.SelectAll();

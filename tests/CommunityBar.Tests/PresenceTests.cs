@@ -159,6 +159,20 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void ARepaintLeavesTheMessageTheUserIsEditing()
+		{
+			Form window = new Form();
+			MasterTransient annTransient = (MasterTransient)annPresence.GetTransientFocus(new Size(150, 150));
+			window.Controls.Add(annTransient);
+			window.Show();
+			annTransient.Refresh();
+			RichTextBox message = Shared.Get<RichTextBox>(annTransient, "messageBox");
+			message.Select(message.TextLength, 0);
+			annTransient.Refresh();
+			Assert.Equal(0, message.SelectionLength);
+		}
+
+		[Fact]
 		public void InviteOffersTheInvitersPlacesThatTheInviteeIsNotInAndWritesTheInvitation()
 		{
 			string other = Shared.NewKey("/places");
