@@ -567,6 +567,17 @@ namespace PresenceItem
 
 				this.messagePresencePanel.BackColor = Color.Gray;
 				this.messageStatusPictureBox.Image = null;
+
+				this.picturePresencePanel.BackColor = Color.Gray;
+				this.picturePictureBox.Image = null;
+				this.pictureStatusPictureBox.Image = null;
+
+				this.videoPresencePanel.BackColor = Color.Gray;
+				Image p = this.videoPictureBox.Image;
+				this.videoPictureBox.Image = null;
+				if ( p != null )
+					p.Dispose();
+				this.videoStatusPictureBox.Image = null;
 			}
 			else if (nimbus < 60)
 			{
@@ -581,10 +592,19 @@ namespace PresenceItem
 				this.pictureStatusPictureBox.Image = null;
 
 				this.videoPresencePanel.BackColor = Color.Gray;
+				Image p = this.videoPictureBox.Image;
+				this.videoPictureBox.Image = null;
+				if ( p != null )
+					p.Dispose();
+				this.videoStatusPictureBox.Image = null;
 			}
 			else if (nimbus < 90)
 			{
+				this.statusPresencePanel.Height = 23;
+
+				this.messagePresencePanel.BackColor = Color.Plum;
 				this.messagePresencePanel.Height = 59;
+				this.messageStatusPictureBox.Image = GetStatusImage();
 
 				this.picturePresencePanel.BackColor = Color.Plum;
 				this.picturePresencePanel.Height = nimbus;
@@ -604,8 +624,15 @@ namespace PresenceItem
 			}
 			else
 			{
+				this.statusPresencePanel.Height = 23;
+
+				this.messagePresencePanel.BackColor = Color.Plum;
+				this.messagePresencePanel.Height = 59;
+				this.messageStatusPictureBox.Image = GetStatusImage();
+
 				this.picturePresencePanel.BackColor = Color.Plum;
 				this.picturePresencePanel.Height = 89;
+				this.pictureStatusPictureBox.Image = GetStatusImage();
 				this.picturePictureBox.Image = presence.GetPicture(this.picturePictureBox.Size);
 
 				this.videoPresencePanel.BackColor = Color.Plum;

@@ -173,6 +173,28 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void TheFullWindowShowsEachLevelThatTheNimbusShowsAndNoMore()
+		{
+			SetNimbus(15);
+			annPresence.SeparateItem();
+			PresenceFull window = Shared.Get<PresenceFull>(annPresence, "separate");
+			Assert.Null(Shared.Get<PictureBox>(window, "picturePictureBox").Image);
+			Assert.Null(Shared.Get<PictureBox>(window, "videoPictureBox").Image);
+			Assert.Equal(Color.Gray, Shared.Get<Panel>(window, "picturePresencePanel").BackColor);
+			Assert.Equal(Color.Gray, Shared.Get<Panel>(window, "videoPresencePanel").BackColor);
+
+			SetNimbus(100);
+			Assert.Equal(23, Shared.Get<Panel>(window, "statusPresencePanel").Height);
+			Assert.Equal(59, Shared.Get<Panel>(window, "messagePresencePanel").Height);
+			Assert.Equal(Color.Plum, Shared.Get<Panel>(window, "messagePresencePanel").BackColor);
+			Assert.NotNull(Shared.Get<PictureBox>(window, "videoPictureBox").Image);
+
+			SetNimbus(40);
+			Assert.Null(Shared.Get<PictureBox>(window, "videoPictureBox").Image);
+			Assert.Null(Shared.Get<PictureBox>(window, "videoStatusPictureBox").Image);
+		}
+
+		[Fact]
 		public void InviteOffersTheInvitersPlacesThatTheInviteeIsNotInAndWritesTheInvitation()
 		{
 			string other = Shared.NewKey("/places");
