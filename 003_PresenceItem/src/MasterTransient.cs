@@ -100,6 +100,10 @@ namespace PresenceItem
 				{
 					components.Dispose();
 				}
+				this.presence.ImageChanged -= new EventHandler(presence_ImageChanged);
+				this.presence.PictureChanged -= new EventHandler(presence_PictureChanged);
+				this.presence.NimbusChanged -= new EventHandler(presence_NimbusChanged);
+				this.presence.StatusChanged -= new EventHandler(presence_StatusChanged);
 			}
 			base.Dispose( disposing );
 		}

@@ -117,8 +117,20 @@ namespace PresenceItem
 		protected override void Dispose( bool disposing )
 		{
 			if (disposing)
+			{
 				if (components != null) 
 					components.Dispose();
+
+				this.presence.NimbusChanged -= new System.EventHandler(this.presence_NimbusChanged);
+				this.presence.StatusChanged -= new System.EventHandler(this.presence_StatusChanged);
+				this.presence.MessageChanged -= new System.EventHandler(this.presence_MessageChanged);
+				this.presence.PictureChanged -= new System.EventHandler(this.presence_PictureChanged);
+				this.presence.ImageChanged -= new System.EventHandler(this.presence_ImageChanged);
+
+				this.onlinePicture.Dispose();
+				this.awayPicture.Dispose();
+				this.busyPicture.Dispose();
+			}
 
 			base.Dispose(disposing);
 		}

@@ -426,7 +426,12 @@ namespace PresenceItem
 				tile.Dispose();
 			
 			if(transients != null)
+			{
+				// Each transient's Disposed handler removes it from the list, so a copy is walked.
+				foreach(Control t in transients.ToArray())
+					t.Dispose();
 				transients = null;
+			}
 
 			if(separate != null)
 				separate.Dispose();

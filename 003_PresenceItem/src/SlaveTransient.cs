@@ -104,6 +104,11 @@ namespace PresenceItem
                 {
                     components.Dispose();
                 }
+                this.presence.NimbusChanged -= new System.EventHandler( presence_NimbusChanged );
+                this.presence.StatusChanged -= new System.EventHandler( presence_StatusChanged );
+                this.presence.MessageChanged -= new System.EventHandler( presence_MessageChanged );
+                this.presence.PictureChanged -= new System.EventHandler( presence_PictureChanged );
+                this.presence.ImageChanged -= new System.EventHandler( presence_ImageChanged );
             }
             base.Dispose( disposing );
         }

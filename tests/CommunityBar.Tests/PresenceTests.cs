@@ -173,6 +173,22 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void StoppingTheItemDisposesItsTransientsAndClosingTheFullWindowLetsGoOfIt()
+		{
+			annPresence.SeparateItem();
+			Shared.Get<PresenceFull>(annPresence, "separate").Close();
+			foreach(string e in new string[] { "nimbusChanged", "statusChanged", "messageChanged", "pictureChanged", "imageChanged" })
+				foreach(Delegate d in Shared.Get<EventHandler>(annPresence, e).GetInvocationList())
+					Assert.IsNotType<PresenceFull>(d.Target);
+
+			Presence presence = new Presence();
+			presence.StartItem(bob, itemKey, false, bobKey);
+			Control transient = presence.GetTransientFocus(new Size(150, 150));
+			presence.StopItem();
+			Assert.True(transient.IsDisposed);
+		}
+
+		[Fact]
 		public void TheFullWindowShowsEachLevelThatTheNimbusShowsAndNoMore()
 		{
 			SetNimbus(15);
