@@ -735,9 +735,12 @@ namespace PresenceItem
 
 		private void idle_InputActive(object sender, EventArgs e)
 		{
-			// Only a status this item set to Away itself is turned back to Online.
+			// Only a status this item set to Away itself is turned back to Online, and only once.
 			if(autoAway)
+			{
+				autoAway = false;
 				this.Status = "Online";
+			}
 		}
 
 		private void camera_Captured(Collabrary.IPhoto frame)

@@ -144,6 +144,10 @@ namespace CommunityBar.Tests
 			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
 			Shared.Settle();
 			Assert.Equal("Busy", bobPresence.Status);
+			idle.Interval = int.MaxValue;
+			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
+			Shared.Settle();
+			Assert.Equal("Busy", bobPresence.Status);
 		}
 
 		[Fact]
