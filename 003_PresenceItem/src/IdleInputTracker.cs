@@ -59,9 +59,10 @@ namespace PresenceItem
 				if(tickCount >= lii.ticks) {
 					return TimeSpan.FromMilliseconds(tickCount - lii.ticks);				
 				} else {
-					// The tick counter wraps at UInt32.MaxValue. For example, last input at
-					// 4294967000 and now 200 gives 295 + 200 = 495 ms.
-					return TimeSpan.FromMilliseconds((double)((UInt64)UInt32.MaxValue - (UInt64)lii.ticks + (UInt64)tickCount));				
+					// The tick counter wraps at UInt32.MaxValue, and the step from it to 0 is one
+					// more millisecond. For example, last input at 4294967000 and now 200 gives
+					// 295 + 1 + 200 = 496 ms.
+					return TimeSpan.FromMilliseconds((double)((UInt64)UInt32.MaxValue - (UInt64)lii.ticks + 1 + (UInt64)tickCount));				
 				}
 			}
 		}

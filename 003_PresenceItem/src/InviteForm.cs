@@ -66,7 +66,7 @@ namespace PresenceItem
 
 		/// <summary>
 		/// The place key is the path before "/member" or "/invited", so "/places/p1/member/u2"
-		/// gives "/places/p1". A place can appear twice if the user is both member and invitee.
+		/// gives "/places/p1". A place the user is both member of and invitee to appears once.
 		/// </summary>
 		private ArrayList PlacesForUser(string userKey) {
 			ArrayList placeKeys = new ArrayList();
@@ -82,7 +82,7 @@ namespace PresenceItem
 				if (m!=null && m.Contains("invitee") && m["invitee"] as string==userKey) {
 					int index = entry.Path.LastIndexOf("/invited");
 					string placeKey = entry.Path.Substring(0,index);
-					placeKeys.Add(placeKey);			
+					if (!placeKeys.Contains(placeKey)) placeKeys.Add(placeKey);			
 				}
 			}
 			return placeKeys;

@@ -667,7 +667,7 @@ namespace PresenceItem
 
 		/// <summary>
 		/// RefreshView also sets these panel colours, from nimbus alone, so whichever of the two
-		/// runs last decides the colour.
+		/// runs last decides the colour. Online paints only the levels that nimbus shows.
 		/// </summary>
 		private void presence_StatusChanged(object sender, System.EventArgs e)
 		{
@@ -685,9 +685,12 @@ namespace PresenceItem
 			{
 				this.activeLbl.BackColor = Color.Plum;
 				this.statusPresencePanel.BackColor = Color.Plum;
-				this.messagePresencePanel.BackColor = Color.Plum;
-				this.picturePresencePanel.BackColor = Color.Plum;
-				this.videoPresencePanel.BackColor = Color.Plum;
+				if (this.presence.Nimbus > 23)
+					this.messagePresencePanel.BackColor = Color.Plum;
+				if (this.presence.Nimbus > 59)
+					this.picturePresencePanel.BackColor = Color.Plum;
+				if (this.presence.Nimbus > 89)
+					this.videoPresencePanel.BackColor = Color.Plum;
 			}
 		}
 
