@@ -287,6 +287,7 @@ namespace PresenceItem
 					MessageBox.Show(mes, "Error loading picture file.");
 				} 
 			}		
+			ofd.Dispose();
 		}
 
 		private void videoBox_Click(object sender, EventArgs e)

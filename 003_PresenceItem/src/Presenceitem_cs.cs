@@ -466,6 +466,8 @@ namespace PresenceItem
 				sd.Remove(this.imagePath);
 
 			// remove idle
+			if(this.idle != null)
+				this.idle.Enabled = false;
 			this.idle = null;
 
 			// remove status
@@ -966,7 +968,10 @@ namespace PresenceItem
 					this.messageLbl.Height = 25;
 					this.pictureBox.Visible = true;
 					this.pictureBox.Dock = DockStyle.Fill;
+					Image im = this.pictureBox.Image;
 					this.pictureBox.Image = presence.GetPicture(this.pictureBox.Size);
+					if(im != null)
+						im.Dispose();
 					this.pictureBox.BringToFront();
 				}
 				else
@@ -1013,7 +1018,12 @@ namespace PresenceItem
 			private void presence_PictureChanged(object sender, EventArgs e)
 			{
 				if(this.AwarenessBetween(60, 90))
+				{
+					Image im = this.pictureBox.Image;
 					this.pictureBox.Image = presence.GetPicture(this.pictureBox.Size);
+					if(im != null)
+						im.Dispose();
+				}
 			}
 
 			private void presence_StatusChanged(object sender, EventArgs e)
@@ -1068,7 +1078,12 @@ namespace PresenceItem
 						im.Dispose();
 				}
 				else if(this.AwarenessBetween(60, 90))
+				{
+					Image im = this.pictureBox.Image;
 					this.pictureBox.Image = presence.GetPicture(this.pictureBox.Size);
+					if(im != null)
+						im.Dispose();
+				}
 			}
 
 			private void presence_FocusChanged(object sender, EventArgs e)

@@ -72,12 +72,18 @@ namespace PresenceItem
             {
                 // show the small thumbnail
                 pictureLbl.Visible = false;
+                Image oldImage = pictureBox.Image;
                 pictureBox.Image = presence.GetPicture( pictureBox.Size );
+                if( oldImage != null )
+                    oldImage.Dispose();
             }
             else
             {
                 // show a message that there's no picture available
+                Image oldImage = pictureBox.Image;
                 pictureBox.Image = null;
+                if( oldImage != null )
+                    oldImage.Dispose();
                 // pictureLbl was added to Controls first, so it sits in front of the filled
                 // picture box and stays visible over it.
                 pictureLbl.Visible = true;
