@@ -274,6 +274,7 @@ namespace CommunityBar
 			viewPanel.Controls.Remove(removed);
 			itemViews[pos] = null;
 			itemsToViewIndex.Remove(e.Item);
+			viewCount--;
 		}
 
 		private void AddItem(CbModel.Item item)
@@ -289,7 +290,8 @@ namespace CommunityBar
 			viewPanel.Size = size;
 			this.Size = new System.Drawing.Size(size.Width, size.Height+titlePanel.Height);
 			// The first two views share the top row with the 300-wide member and menu block. When
-			// the second view arrives, the width grows to 600 and the first view moves to x = 150.
+			// the second view arrives, the width grows to 600 and a view in slot 0 moves to x = 150;
+			// when slot 0 is free, the new view takes it there.
 			if (viewCount == 0 || viewCount == 1)
 			{
 				memberPanel.Location = new System.Drawing.Point(viewPanel.Width-300, 0);
@@ -297,7 +299,8 @@ namespace CommunityBar
 				if (viewCount == 1)
 				{
 					Control lastAdded = itemViews[0] as System.Windows.Forms.Control;
-					lastAdded.Location = new Point(viewPanel.Width-450, 0);
+					if (lastAdded != null)
+						lastAdded.Location = new Point(viewPanel.Width-450, 0);
 				}
 			}
 			viewPanel.Controls.Add(memberPanel);

@@ -189,6 +189,34 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void APlacesTooltipTakesNewItemsInTheSlotsOfItemsThatWent()
+		{
+			User ann = LogIn("ann");
+			string name = "Nook" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			PlaceGroup group = ann.Group(name);
+			Shared.Until(() => Count(group, "Presence") == 1);
+			PlaceTooltipView view = (PlaceTooltipView)group.GetTooltipView();
+			Hashtable shown = Shared.Get<Hashtable>(view, "itemsToViewIndex");
+
+			Shared.Get<CbModel.Item>(Find(group, "Presence", ann), "modelItem").Delete();
+			Shared.Until(() => shown.Count == 0);
+			place.CreateItem("Chat");
+			Shared.Until(() => shown.Count == 1);
+			Assert.Equal(450, view.Width);
+
+			place.CreateItem("Chat");
+			Shared.Until(() => shown.Count == 2);
+			foreach(CbModel.Item i in new ArrayList(shown.Keys))
+				if((int)shown[i] == 0)
+					i.Delete();
+			Shared.Until(() => shown.Count == 1);
+			place.CreateItem("Chat");
+			Shared.Until(() => shown.Count == 2);
+			Assert.Equal(600, view.Width);
+		}
+
+		[Fact]
 		public void AnItemShowsItsTileAndItsOwnersTooltipAndOpensItsWindow()
 		{
 			User ann = LogIn("ann");
