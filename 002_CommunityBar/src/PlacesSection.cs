@@ -87,9 +87,10 @@ namespace CommunityBar
 				}
 				else
 				{
-					// The entry is still kept in invitationPlacestoGroups after this, so a later
-					// Uninvited event would remove this subscribed group from the section.
+					// The entry moves out of invitationPlacestoGroups, so a later Uninvited event
+					// leaves this subscribed group in the section.
 					p = (PlaceGroup)invitationPlacestoGroups[e.Place];
+					invitationPlacestoGroups.Remove(e.Place);
 					placesToGroups.Add(e.Place,p);
 					p.RemoveInvitation();
 				}

@@ -330,6 +330,30 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void AJoinedPlaceStaysWhenAnInvitationLeftFromBeforeJoiningGoes()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Vault" + Guid.NewGuid();
+			CbModel.Place place = Share(ann, bob, name);
+			// Ann's invitation crossed Bob's joining, so Bob's next login finds both.
+			SharedDictionary sd = Shared.Get<SharedDictionary>(ann.Model, "sd");
+			string key = Shared.Get<string>(place, "key"), path = key + "/invited/" + Guid.NewGuid();
+			Map invitation = new Map();
+			invitation["type"] = "invitation";
+			invitation["owner"] = invitation["inviter"] = ann.Model.Owner.Key;
+			invitation["place"] = key;
+			invitation["invitee"] = bob.Model.Owner.Key;
+			sd[path] = invitation;
+			bob = LogInAgain(bob);
+			Shared.Until(() => bob.Group(name) != null && Count(bob.Group(name), "Presence") == 2);
+
+			sd.Remove(path);
+			Shared.Settle();
+			Assert.NotNull(bob.Group(name));
+		}
+
+		[Fact]
 		public void ClosingAnInvitationDeclinesIt()
 		{
 			User ann = LogIn("ann");
