@@ -122,6 +122,9 @@ namespace CommunityBar
 
 			float tmpFocus = placeChangeRatio * (float) UserFocus;
 			float tmpFocusChange = tmpFocus - (float) UserFocus;
+			// A focus of 0 gives no ratio, so from 0 the item grows by the place's new focus.
+			if( oldPlaceFocus == 0 )
+				tmpFocusChange = placeGroup.Place.Focus;
 			pendingPlaceFocusChange += tmpFocusChange; 
 			
 			// Only whole steps are applied and the fraction stays pending. A value must exceed 1

@@ -217,6 +217,20 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void ItemsShrinkWithTheirPlaceToZeroAndGrowBackWithIt()
+		{
+			User ann = LogIn("ann");
+			string name = "Cove" + Guid.NewGuid();
+			CbModel.Place place = ann.CreatePlace(name);
+			Shared.Until(() => Count(ann.Group(name), "Presence") == 1);
+			ItemItem presence = Find(ann.Group(name), "Presence", ann);
+			place.Focus = 0;
+			Assert.Equal(0, presence.UserFocus);
+			place.Focus = 50;
+			Assert.Equal(50, presence.UserFocus);
+		}
+
+		[Fact]
 		public void AnItemShowsItsTileAndItsOwnersTooltipAndOpensItsWindow()
 		{
 			User ann = LogIn("ann");
