@@ -141,7 +141,10 @@ namespace CommunityBar
 
 		public override TooltipView GetTooltipView() 
 		{
-			// A new view is built on every call, and its Disposed handler clears the field.
+			// A new view is built on every call, and the last one, no longer shown, is disposed
+			// first; its Disposed handler clears the field.
+			if (toolView != null)
+				toolView.Dispose();
 			toolView = new PlaceTooltipView(this.mainModel, this.place, this);
 			toolView.Disposed +=new EventHandler(toolView_Disposed);
 			return toolView;

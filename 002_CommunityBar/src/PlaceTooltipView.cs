@@ -63,6 +63,12 @@ namespace CommunityBar
 				{
 					components.Dispose();
 				}
+				place.ItemAdded -=new ItemEventHandler(place_ItemAdded);
+				place.ItemRemoved-=new ItemEventHandler(place_ItemRemoved);
+				place.PersonSubscribed -=new PersonEventHandler(place_PersonSubscribed);
+				place.PersonUnsubscribed -=new PersonEventHandler(place_PersonUnsubscribed);
+				foreach (CbModel.Person p in place.People)
+					p.StatusChanged -=new PersonEventHandler(p_StatusChanged);
 			}
 			base.Dispose( disposing );
 		}
@@ -430,6 +436,7 @@ namespace CommunityBar
 				onlineMemberListBox.Items.Remove(e.Person);
 			if (offlineMemberListBox.Items.Contains(e.Person))
 				offlineMemberListBox.Items.Remove(e.Person);
+			e.Person.StatusChanged -=new PersonEventHandler(p_StatusChanged);
 		}
 
 		public override void Maximise()

@@ -217,6 +217,30 @@ namespace CommunityBar.Tests
 		}
 
 		[Fact]
+		public void APlacesTooltipShownAgainLetsGoOfTheLastOne()
+		{
+			User ann = LogIn("ann");
+			User bob = LogIn("bob");
+			string name = "Gallery" + Guid.NewGuid();
+			CbModel.Place place = Share(ann, bob, name);
+			Shared.Until(() => place.NumPeople == 2);
+			PlaceGroup group = ann.Group(name);
+			PlaceTooltipView first = (PlaceTooltipView)group.GetTooltipView();
+			Func<int> handlers = () =>
+			{
+				int n = Shared.Get<ItemEventHandler>(place, "ItemAdded").GetInvocationList().Length;
+				foreach(Person p in place.People)
+					n += Shared.Get<PersonEventHandler>(p, "StatusChanged").GetInvocationList().Length;
+				return n;
+			};
+			int before = handlers();
+
+			group.GetTooltipView();
+			Assert.True(first.IsDisposed);
+			Assert.Equal(before, handlers());
+		}
+
+		[Fact]
 		public void ItemsShrinkWithTheirPlaceToZeroAndGrowBackWithIt()
 		{
 			User ann = LogIn("ann");
