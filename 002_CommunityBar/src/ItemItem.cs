@@ -62,6 +62,9 @@ namespace CommunityBar
 				{
 					components.Dispose();
 				}
+				modelItem.ImportanceChangedUp -= new ChangeEventHandler( modelItem_ImportanceChangedUp );
+				modelItem.ImportanceChangedDown -= new ChangeEventHandler( modelItem_ImportanceChangedDown );
+				placeGroup.Place.FocusChanged -= new EventHandler( Place_FocusChanged );
 			}
 			base.Dispose( disposing );
 		}

@@ -128,7 +128,7 @@ namespace CommunityBar
 		private void place_ItemRemoved(object sender, ItemEventArgs e)
 		{
 			// Removals for null items or items never shown are ignored. The item is stopped before
-			// its view is removed.
+			// its view is removed and disposed.
 			if (e.Item!=null)
 				if (itemModelToView.Contains(e.Item))
 				{
@@ -136,6 +136,7 @@ namespace CommunityBar
 					ItemItem i = (ItemItem)itemModelToView[e.Item];
 					itemModelToView.Remove(e.Item);
 					RemoveItem(i);
+					i.Dispose();
 				}
 		}
 
