@@ -152,8 +152,7 @@ namespace CommunityBar
 		}
 
 		/// <summary>
-		/// The window is reused while it is open, but each call adds another PlaceTooltipView and
-		/// another Disposed handler to it.
+		/// A call while the window is open brings that window forward and adds nothing to it.
 		/// </summary>
 		public void ShowSeparate()
 		{
@@ -161,6 +160,11 @@ namespace CommunityBar
 			{
 				separate = new Form();
 				separate.Closed+=new EventHandler(separate_Closed);
+			}
+			else
+			{
+				separate.Activate();
+				return;
 			}
 
 			PlaceTooltipView tt = new PlaceTooltipView(this.mainModel, this.place, this);
