@@ -142,11 +142,12 @@ namespace CommunityBar
 
 		private void newPlaceTextBox_KeyUp(object sender, KeyEventArgs e)
 		{
-			// Any text is submitted as entered, including the placeholder itself.
+			// Empty text or the placeholder itself makes no place.
 			if (e.KeyCode == Keys.Enter )
 			{
 				string name = newPlaceTextBox.Text;
-				model.CreatePlace(name);
+				if (name != "" && name != "[New Place Name]")
+					model.CreatePlace(name);
 				newPlaceTextBox.Text = "[New Place Name]";
 			}
 		}
