@@ -32,8 +32,8 @@ namespace CommunityBar
 
 			this.ResetView();
 
-			// The tooltip keeps the presence object passed here. A later PresenceChanged replaces
-			// this.presence but not the tooltip's reference.
+			// The tooltip shows the presence object passed here. A later PresenceChanged builds
+			// it again from the new presence.
 			tooltip = new ItemTooltipView( this, this.presence );
 		}
 
@@ -80,6 +80,7 @@ namespace CommunityBar
 		{
 			// The presence is read again from the contact before the view is rebuilt.
 			this.presence = this.contact.GetPresenceForOwner();
+			tooltip = new ItemTooltipView( this, this.presence );
 			
 			base.ResetView();
 		}
