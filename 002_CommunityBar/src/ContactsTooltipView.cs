@@ -71,10 +71,10 @@ namespace CommunityBar
 		{
 			if (e.KeyCode==Keys.Enter) 
 			{
-				// Whatever text is in the box is sent as the list name, even when empty or still
-				// the placeholder.
+				// Empty text or the placeholder itself makes no list.
 				string contactListName = this.newContactListTextBox.Text;
-				this.model.Owner.CreateContactList(contactListName);
+				if (contactListName != "" && contactListName != "[New Contact List Name]")
+					this.model.Owner.CreateContactList(contactListName);
 				// Puts the placeholder back so the box is ready for the next name.
 				this.newContactListTextBox.Text = "[New Contact List Name]";
 			}
