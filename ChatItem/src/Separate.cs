@@ -15,7 +15,7 @@ namespace ChatItem {
     private System.Windows.Forms.Panel sendPanel;
     private System.Windows.Forms.RichTextBox sendMsgBox;
     private System.Windows.Forms.Button sendBtn;
-    private System.Windows.Forms.Panel panel1;
+    private System.Windows.Forms.Panel sendBtnPanel;
     private System.Windows.Forms.RichTextBox messagesBox;
     private System.Windows.Forms.TreeView peopleList;
     private System.Windows.Forms.TreeNode peopleNode;
@@ -129,18 +129,18 @@ namespace ChatItem {
     private void InitializeComponent() {
       this.sendPanel = new System.Windows.Forms.Panel();
       this.sendMsgBox = new System.Windows.Forms.RichTextBox();
-      this.panel1 = new System.Windows.Forms.Panel();
+      this.sendBtnPanel = new System.Windows.Forms.Panel();
       this.sendBtn = new System.Windows.Forms.Button();
       this.peopleList = new System.Windows.Forms.TreeView();
       this.messagesBox = new System.Windows.Forms.RichTextBox();
       this.sendPanel.SuspendLayout();
-      this.panel1.SuspendLayout();
+      this.sendBtnPanel.SuspendLayout();
       this.SuspendLayout();
 
       // sendPanel
       this.sendPanel.BackColor = System.Drawing.Color.White;
       this.sendPanel.Controls.Add(this.sendMsgBox);
-      this.sendPanel.Controls.Add(this.panel1);
+      this.sendPanel.Controls.Add(this.sendBtnPanel);
       this.sendPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.sendPanel.Location = new System.Drawing.Point(0, 485);
       this.sendPanel.Name = "sendPanel";
@@ -158,14 +158,14 @@ namespace ChatItem {
       this.sendMsgBox.Text = "";
       this.sendMsgBox.KeyUp += new System.Windows.Forms.KeyEventHandler(this.sendMsgBox_KeyUp);
 
-      // panel1
-      this.panel1.BackColor = System.Drawing.Color.PowderBlue;
-      this.panel1.Controls.Add(this.sendBtn);
-      this.panel1.Dock = System.Windows.Forms.DockStyle.Right;
-      this.panel1.Location = new System.Drawing.Point(344, 0);
-      this.panel1.Name = "panel1";
-      this.panel1.Size = new System.Drawing.Size(148, 88);
-      this.panel1.TabIndex = 2;
+      // sendBtnPanel
+      this.sendBtnPanel.BackColor = System.Drawing.Color.PowderBlue;
+      this.sendBtnPanel.Controls.Add(this.sendBtn);
+      this.sendBtnPanel.Dock = System.Windows.Forms.DockStyle.Right;
+      this.sendBtnPanel.Location = new System.Drawing.Point(344, 0);
+      this.sendBtnPanel.Name = "sendBtnPanel";
+      this.sendBtnPanel.Size = new System.Drawing.Size(148, 88);
+      this.sendBtnPanel.TabIndex = 2;
 
       // sendBtn
       this.sendBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
@@ -212,7 +212,7 @@ namespace ChatItem {
       this.Text = "Place Chat";
       this.Activated += new System.EventHandler(this.Separate_Activated);
       this.sendPanel.ResumeLayout(false);
-      this.panel1.ResumeLayout(false);
+      this.sendBtnPanel.ResumeLayout(false);
       this.ResumeLayout(false);
 
     }

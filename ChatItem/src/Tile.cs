@@ -131,7 +131,7 @@ namespace ChatItem {
       this.titlePanel.Name = "titlePanel";
       this.titlePanel.Size = new System.Drawing.Size(150, 15);
       this.titlePanel.TabIndex = 2;
-      this.titlePanel.Paint += new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
+      this.titlePanel.Paint += new System.Windows.Forms.PaintEventHandler(this.titlePanel_Paint);
 
       // Tile
       this.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(204)), ((System.Byte)(153)), ((System.Byte)(102)));
@@ -175,7 +175,7 @@ namespace ChatItem {
 
     }
 
-    private void panel1_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
+    private void titlePanel_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
 
     }
   }

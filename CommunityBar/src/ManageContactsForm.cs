@@ -14,7 +14,7 @@ namespace CommunityBar
 	{
 		private CbModel.MainModel mainModel;
 
-		private System.Windows.Forms.CheckedListBox contactsCheckedListBox1;
+		private System.Windows.Forms.CheckedListBox contactsCheckedListBox;
 		private System.Windows.Forms.Label instrLbl;
 		private System.Windows.Forms.Button okBtn;
 		
@@ -64,18 +64,18 @@ namespace CommunityBar
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.contactsCheckedListBox1 = new System.Windows.Forms.CheckedListBox();
+			this.contactsCheckedListBox = new System.Windows.Forms.CheckedListBox();
 			this.instrLbl = new System.Windows.Forms.Label();
 			this.okBtn = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// contactsCheckedListBox1
+			// contactsCheckedListBox
 			// 
-			this.contactsCheckedListBox1.Location = new System.Drawing.Point(8, 32);
-			this.contactsCheckedListBox1.Name = "contactsCheckedListBox1";
-			this.contactsCheckedListBox1.Size = new System.Drawing.Size(208, 199);
-			this.contactsCheckedListBox1.TabIndex = 0;
-			this.contactsCheckedListBox1.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.contactsCheckedListBox1_ItemCheck);
+			this.contactsCheckedListBox.Location = new System.Drawing.Point(8, 32);
+			this.contactsCheckedListBox.Name = "contactsCheckedListBox";
+			this.contactsCheckedListBox.Size = new System.Drawing.Size(208, 199);
+			this.contactsCheckedListBox.TabIndex = 0;
+			this.contactsCheckedListBox.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.contactsCheckedListBox_ItemCheck);
 			// 
 			// instrLbl
 			// 
@@ -101,7 +101,7 @@ namespace CommunityBar
 			this.ClientSize = new System.Drawing.Size(232, 269);
 			this.Controls.Add(this.okBtn);
 			this.Controls.Add(this.instrLbl);
-			this.Controls.Add(this.contactsCheckedListBox1);
+			this.Controls.Add(this.contactsCheckedListBox);
 			this.Name = "ManageContactsForm";
 			this.Text = "Manage Contact List:";
 			this.ResumeLayout(false);
@@ -133,32 +133,32 @@ namespace CommunityBar
 		{
 			// Members are inserted at the top, so they sit above non-members in reverse order of
 			// mainModel.People.
-			contactsCheckedListBox1.Items.Insert( 0, p );
+			contactsCheckedListBox.Items.Insert( 0, p );
 			checkActive = false;
-			contactsCheckedListBox1.SetItemChecked( 0, true );
+			contactsCheckedListBox.SetItemChecked( 0, true );
 		}
 		
 		private void AddNonContact( Person p )
 		{
-			contactsCheckedListBox1.Items.Add( p );
+			contactsCheckedListBox.Items.Add( p );
 		}
 
-		private void contactsCheckedListBox1_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
+		private void contactsCheckedListBox_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{	
 			if( checkActive )
 			{
 				// ItemCheck fires before the new state is stored. The neighbours' states are read
 				// before the item is moved.
-				Person p = (Person) contactsCheckedListBox1.Items[e.Index];
+				Person p = (Person) contactsCheckedListBox.Items[e.Index];
 				
 				//keep/remove current selections
-				bool beforeChecked = contactsCheckedListBox1.CheckedIndices.Contains( e.Index - 1 );
-				bool afterChecked = contactsCheckedListBox1.CheckedIndices.Contains( e.Index + 1 );
+				bool beforeChecked = contactsCheckedListBox.CheckedIndices.Contains( e.Index - 1 );
+				bool afterChecked = contactsCheckedListBox.CheckedIndices.Contains( e.Index + 1 );
 				
 				if( e.CurrentValue == CheckState.Unchecked )
 				{
 					//relocate to checked list and keep checked
-					contactsCheckedListBox1.Items.Remove( p );
+					contactsCheckedListBox.Items.Remove( p );
 					// AddContact clears checkActive, so its own SetItemChecked does not run this
 					// logic again.
 					AddContact( p );
@@ -184,7 +184,7 @@ namespace CommunityBar
 				else if( e.CurrentValue == CheckState.Checked )
 				{
 					//relocate to current contacts list and don't reset check yet, for fast select/de-select works ok
-					contactsCheckedListBox1.Items.Remove( p );
+					contactsCheckedListBox.Items.Remove( p );
 					AddNonContact( p );
 					if ( afterChecked )
 					{

@@ -22,7 +22,7 @@ namespace CommunityBar
 		private System.Windows.Forms.Panel menuPanel;
 		private System.Windows.Forms.Panel memberPanel;
 		private System.Windows.Forms.Label onlineLbl;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label offlineLbl;
 		private System.Windows.Forms.ListBox onlineMemberListBox;
 		private System.Windows.Forms.ListBox offlineMemberListBox;
 		private PlaceGroup placeGroup;
@@ -84,7 +84,7 @@ namespace CommunityBar
 			this.memberPanel = new System.Windows.Forms.Panel();
 			this.offlineMemberListBox = new System.Windows.Forms.ListBox();
 			this.onlineMemberListBox = new System.Windows.Forms.ListBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.offlineLbl = new System.Windows.Forms.Label();
 			this.onlineLbl = new System.Windows.Forms.Label();
 			this.menuPanel = new System.Windows.Forms.Panel();
 			this.focusBar = new System.Windows.Forms.TrackBar();
@@ -127,7 +127,7 @@ namespace CommunityBar
 			this.memberPanel.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 			this.memberPanel.Controls.Add(this.offlineMemberListBox);
 			this.memberPanel.Controls.Add(this.onlineMemberListBox);
-			this.memberPanel.Controls.Add(this.label2);
+			this.memberPanel.Controls.Add(this.offlineLbl);
 			this.memberPanel.Controls.Add(this.onlineLbl);
 			this.memberPanel.Location = new System.Drawing.Point(0, 0);
 			this.memberPanel.Name = "memberPanel";
@@ -148,14 +148,14 @@ namespace CommunityBar
 			this.onlineMemberListBox.Size = new System.Drawing.Size(100, 121);
 			this.onlineMemberListBox.TabIndex = 2;
 			// 
-			// label2
+			// offlineLbl
 			// 
-			this.label2.Location = new System.Drawing.Point(100, 0);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(100, 20);
-			this.label2.TabIndex = 1;
-			this.label2.Text = "Offline";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.offlineLbl.Location = new System.Drawing.Point(100, 0);
+			this.offlineLbl.Name = "offlineLbl";
+			this.offlineLbl.Size = new System.Drawing.Size(100, 20);
+			this.offlineLbl.TabIndex = 1;
+			this.offlineLbl.Text = "Offline";
+			this.offlineLbl.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// onlineLbl
 			// 
@@ -183,7 +183,7 @@ namespace CommunityBar
 			this.focusBar.Size = new System.Drawing.Size(100, 42);
 			this.focusBar.TabIndex = 2;
 			this.focusBar.Value = 10;
-			this.focusBar.Scroll+=new EventHandler(trackBar1_Scroll);
+			this.focusBar.Scroll+=new EventHandler(focusBar_Scroll);
 			// 
 			// PlaceTooltipView
 			// 
@@ -456,7 +456,7 @@ namespace CommunityBar
 				offlineMemberListBox.Items.Add(e.Person);
 		}
 
-		private void trackBar1_Scroll(object sender, EventArgs e)
+		private void focusBar_Scroll(object sender, EventArgs e)
 		{
 			// Inverse of the constructor's scaling: slider 3 sets focus to 30.
 			place.Focus = focusBar.Value*10;

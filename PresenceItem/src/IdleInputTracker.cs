@@ -16,7 +16,7 @@ namespace PresenceItem
 			public int size;
 			public uint ticks;
 		}
-		Timer timer1;
+		Timer timer;
 
 		[DllImport("user32")]
 		private static extern bool GetLastInputInfo([In][Out]ref LASTINPUTINFO lii);
@@ -32,13 +32,13 @@ namespace PresenceItem
 		/// </summary>
 		public IdleInputTracker(int tickInterval, int timeout) {
 			triggerTime = timeout;
-			timer1 = new Timer();
-			timer1.Interval = tickInterval;
-			timer1.Tick += new EventHandler(timer1_Tick);
-			timer1.Enabled = true;
+			timer = new Timer();
+			timer.Interval = tickInterval;
+			timer.Tick += new EventHandler(timer_Tick);
+			timer.Enabled = true;
 		}
 
-		private void timer1_Tick(object sender, EventArgs e) {
+		private void timer_Tick(object sender, EventArgs e) {
 			TimeSpan idleTime = IdleTime;
 			if(!triggered && idleTime.TotalMilliseconds >= triggerTime) {
 				triggered = true;
@@ -96,10 +96,10 @@ namespace PresenceItem
 		[DefaultValue(true)]
 		public bool Enabled {
 			set {
-				timer1.Enabled = value;
+				timer.Enabled = value;
 			}
 			get {
-				return timer1.Enabled;
+				return timer.Enabled;
 			}
 		}
 

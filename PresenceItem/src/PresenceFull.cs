@@ -36,11 +36,11 @@ namespace PresenceItem
 		private System.Windows.Forms.Label videoExpLbl;
 		private PresenceItem presence;
 		private System.Windows.Forms.PictureBox statusStatusPictureBox;
-		private System.Windows.Forms.Panel panel1;
+		private System.Windows.Forms.Panel messageNameStatusPanel;
 		private System.Windows.Forms.PictureBox messageStatusPictureBox;
-		private System.Windows.Forms.Panel panel2;
+		private System.Windows.Forms.Panel pictureNameStatusPanel;
 		private System.Windows.Forms.PictureBox pictureStatusPictureBox;
-		private System.Windows.Forms.Panel panel3;
+		private System.Windows.Forms.Panel videoNameStatusPanel;
 		private System.Windows.Forms.PictureBox videoStatusPictureBox;
 		private Color defaultColour;
 		private Image onlinePicture;
@@ -157,14 +157,14 @@ namespace PresenceItem
 			this.messageExpLbl = new System.Windows.Forms.Label();
 			this.messagePresencePanel = new System.Windows.Forms.Panel();
 			this.messageMessageLbl = new System.Windows.Forms.Label();
-			this.panel1 = new System.Windows.Forms.Panel();
+			this.messageNameStatusPanel = new System.Windows.Forms.Panel();
 			this.nameMessageLbl = new System.Windows.Forms.Label();
 			this.messageStatusPictureBox = new System.Windows.Forms.PictureBox();
 			this.picturePanel = new System.Windows.Forms.Panel();
 			this.pictureExpLbl = new System.Windows.Forms.Label();
 			this.picturePresencePanel = new System.Windows.Forms.Panel();
 			this.picturePictureBox = new System.Windows.Forms.PictureBox();
-			this.panel2 = new System.Windows.Forms.Panel();
+			this.pictureNameStatusPanel = new System.Windows.Forms.Panel();
 			this.namePictureLbl = new System.Windows.Forms.Label();
 			this.pictureStatusPictureBox = new System.Windows.Forms.PictureBox();
 			this.messagePictureLbl = new System.Windows.Forms.Label();
@@ -172,7 +172,7 @@ namespace PresenceItem
 			this.videoExpLbl = new System.Windows.Forms.Label();
 			this.videoPresencePanel = new System.Windows.Forms.Panel();
 			this.videoPictureBox = new System.Windows.Forms.PictureBox();
-			this.panel3 = new System.Windows.Forms.Panel();
+			this.videoNameStatusPanel = new System.Windows.Forms.Panel();
 			this.nameVideoLbl = new System.Windows.Forms.Label();
 			this.videoStatusPictureBox = new System.Windows.Forms.PictureBox();
 			this.messageVideoLbl = new System.Windows.Forms.Label();
@@ -183,13 +183,13 @@ namespace PresenceItem
 			this.statusPresencePanel.SuspendLayout();
 			this.messagePanel.SuspendLayout();
 			this.messagePresencePanel.SuspendLayout();
-			this.panel1.SuspendLayout();
+			this.messageNameStatusPanel.SuspendLayout();
 			this.picturePanel.SuspendLayout();
 			this.picturePresencePanel.SuspendLayout();
-			this.panel2.SuspendLayout();
+			this.pictureNameStatusPanel.SuspendLayout();
 			this.videoPanel.SuspendLayout();
 			this.videoPresencePanel.SuspendLayout();
-			this.panel3.SuspendLayout();
+			this.videoNameStatusPanel.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// NimbusPanel
@@ -323,7 +323,7 @@ namespace PresenceItem
 			// 
 			this.messagePresencePanel.BackColor = System.Drawing.Color.Plum;
 			this.messagePresencePanel.Controls.Add(this.messageMessageLbl);
-			this.messagePresencePanel.Controls.Add(this.panel1);
+			this.messagePresencePanel.Controls.Add(this.messageNameStatusPanel);
 			this.messagePresencePanel.ForeColor = System.Drawing.Color.Black;
 			this.messagePresencePanel.Location = new System.Drawing.Point(8, 16);
 			this.messagePresencePanel.Name = "messagePresencePanel";
@@ -340,15 +340,15 @@ namespace PresenceItem
 			this.messageMessageLbl.Text = "<message>";
 			this.messageMessageLbl.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
-			// panel1
+			// messageNameStatusPanel
 			// 
-			this.panel1.Controls.Add(this.nameMessageLbl);
-			this.panel1.Controls.Add(this.messageStatusPictureBox);
-			this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
-			this.panel1.Location = new System.Drawing.Point(0, 0);
-			this.panel1.Name = "panel1";
-			this.panel1.Size = new System.Drawing.Size(70, 12);
-			this.panel1.TabIndex = 2;
+			this.messageNameStatusPanel.Controls.Add(this.nameMessageLbl);
+			this.messageNameStatusPanel.Controls.Add(this.messageStatusPictureBox);
+			this.messageNameStatusPanel.Dock = System.Windows.Forms.DockStyle.Top;
+			this.messageNameStatusPanel.Location = new System.Drawing.Point(0, 0);
+			this.messageNameStatusPanel.Name = "messageNameStatusPanel";
+			this.messageNameStatusPanel.Size = new System.Drawing.Size(70, 12);
+			this.messageNameStatusPanel.TabIndex = 2;
 			// 
 			// nameMessageLbl
 			// 
@@ -393,7 +393,7 @@ namespace PresenceItem
 			// 
 			this.picturePresencePanel.BackColor = System.Drawing.Color.Plum;
 			this.picturePresencePanel.Controls.Add(this.picturePictureBox);
-			this.picturePresencePanel.Controls.Add(this.panel2);
+			this.picturePresencePanel.Controls.Add(this.pictureNameStatusPanel);
 			this.picturePresencePanel.Controls.Add(this.messagePictureLbl);
 			this.picturePresencePanel.ForeColor = System.Drawing.Color.Black;
 			this.picturePresencePanel.Location = new System.Drawing.Point(8, 16);
@@ -411,15 +411,15 @@ namespace PresenceItem
 			this.picturePictureBox.TabIndex = 3;
 			this.picturePictureBox.TabStop = false;
 			// 
-			// panel2
+			// pictureNameStatusPanel
 			// 
-			this.panel2.Controls.Add(this.namePictureLbl);
-			this.panel2.Controls.Add(this.pictureStatusPictureBox);
-			this.panel2.Dock = System.Windows.Forms.DockStyle.Top;
-			this.panel2.Location = new System.Drawing.Point(0, 0);
-			this.panel2.Name = "panel2";
-			this.panel2.Size = new System.Drawing.Size(70, 12);
-			this.panel2.TabIndex = 4;
+			this.pictureNameStatusPanel.Controls.Add(this.namePictureLbl);
+			this.pictureNameStatusPanel.Controls.Add(this.pictureStatusPictureBox);
+			this.pictureNameStatusPanel.Dock = System.Windows.Forms.DockStyle.Top;
+			this.pictureNameStatusPanel.Location = new System.Drawing.Point(0, 0);
+			this.pictureNameStatusPanel.Name = "pictureNameStatusPanel";
+			this.pictureNameStatusPanel.Size = new System.Drawing.Size(70, 12);
+			this.pictureNameStatusPanel.TabIndex = 4;
 			// 
 			// namePictureLbl
 			// 
@@ -474,7 +474,7 @@ namespace PresenceItem
 			// 
 			this.videoPresencePanel.BackColor = System.Drawing.Color.Plum;
 			this.videoPresencePanel.Controls.Add(this.videoPictureBox);
-			this.videoPresencePanel.Controls.Add(this.panel3);
+			this.videoPresencePanel.Controls.Add(this.videoNameStatusPanel);
 			this.videoPresencePanel.Controls.Add(this.messageVideoLbl);
 			this.videoPresencePanel.ForeColor = System.Drawing.Color.Black;
 			this.videoPresencePanel.Location = new System.Drawing.Point(8, 16);
@@ -493,15 +493,15 @@ namespace PresenceItem
 			this.videoPictureBox.TabStop = false;
 			this.videoPictureBox.Click += new System.EventHandler(this.videoPictureBox_Click);
 			// 
-			// panel3
+			// videoNameStatusPanel
 			// 
-			this.panel3.Controls.Add(this.nameVideoLbl);
-			this.panel3.Controls.Add(this.videoStatusPictureBox);
-			this.panel3.Dock = System.Windows.Forms.DockStyle.Top;
-			this.panel3.Location = new System.Drawing.Point(0, 0);
-			this.panel3.Name = "panel3";
-			this.panel3.Size = new System.Drawing.Size(70, 12);
-			this.panel3.TabIndex = 4;
+			this.videoNameStatusPanel.Controls.Add(this.nameVideoLbl);
+			this.videoNameStatusPanel.Controls.Add(this.videoStatusPictureBox);
+			this.videoNameStatusPanel.Dock = System.Windows.Forms.DockStyle.Top;
+			this.videoNameStatusPanel.Location = new System.Drawing.Point(0, 0);
+			this.videoNameStatusPanel.Name = "videoNameStatusPanel";
+			this.videoNameStatusPanel.Size = new System.Drawing.Size(70, 12);
+			this.videoNameStatusPanel.TabIndex = 4;
 			// 
 			// nameVideoLbl
 			// 
@@ -553,13 +553,13 @@ namespace PresenceItem
 			this.statusPresencePanel.ResumeLayout(false);
 			this.messagePanel.ResumeLayout(false);
 			this.messagePresencePanel.ResumeLayout(false);
-			this.panel1.ResumeLayout(false);
+			this.messageNameStatusPanel.ResumeLayout(false);
 			this.picturePanel.ResumeLayout(false);
 			this.picturePresencePanel.ResumeLayout(false);
-			this.panel2.ResumeLayout(false);
+			this.pictureNameStatusPanel.ResumeLayout(false);
 			this.videoPanel.ResumeLayout(false);
 			this.videoPresencePanel.ResumeLayout(false);
-			this.panel3.ResumeLayout(false);
+			this.videoNameStatusPanel.ResumeLayout(false);
 			this.ResumeLayout(false);
 
 		}

@@ -179,7 +179,7 @@ namespace CommunityBar.Tests
 
 			TrackBar focus = Shared.Get<TrackBar>(view, "focusBar");
 			focus.Value = 8;
-			Shared.Call(view, "trackBar1_Scroll", null, EventArgs.Empty);
+			Shared.Call(view, "focusBar_Scroll", null, EventArgs.Empty);
 			Assert.Equal(80, place.Focus);
 			Assert.Equal(80, chat.UserFocus);
 

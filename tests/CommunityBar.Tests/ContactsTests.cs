@@ -91,7 +91,7 @@ namespace CommunityBar.Tests
 		private static CheckedListBox Manage(ContactListGroup group)
 		{
 			Shared.Get<Button>(group.GetTooltipView(), "manageContactsBtn").PerformClick();
-			return Shared.Get<CheckedListBox>(Shared.OpenForm<ManageContactsForm>(), "contactsCheckedListBox1");
+			return Shared.Get<CheckedListBox>(Shared.OpenForm<ManageContactsForm>(), "contactsCheckedListBox");
 		}
 
 		[Fact]

@@ -133,19 +133,19 @@ namespace CommunityBar.Tests
 		{
 			IdleInputTracker idle = Shared.Get<IdleInputTracker>(annPresence, "idle");
 			idle.Interval = 0;
-			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
+			Shared.Call(idle, "timer_Tick", null, EventArgs.Empty);
 			Shared.Until(() => bobPresence.Status == "Away");
 			idle.Interval = int.MaxValue;
-			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
+			Shared.Call(idle, "timer_Tick", null, EventArgs.Empty);
 			Shared.Until(() => bobPresence.Status == "Online");
 
 			annPresence.Status = "Busy";
 			idle.Interval = 0;
-			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
+			Shared.Call(idle, "timer_Tick", null, EventArgs.Empty);
 			Shared.Settle();
 			Assert.Equal("Busy", bobPresence.Status);
 			idle.Interval = int.MaxValue;
-			Shared.Call(idle, "timer1_Tick", null, EventArgs.Empty);
+			Shared.Call(idle, "timer_Tick", null, EventArgs.Empty);
 			Shared.Settle();
 			Assert.Equal("Busy", bobPresence.Status);
 		}
