@@ -10,7 +10,7 @@ namespace ChatItem {
   public class Chat : IItem {
     private GroupLab.Networking.SharedDictionary sd;
     private string key;
-    private string currrentUser;
+    private string currentUserKey;
     private GroupLab.Networking.Subscription msgSub;
 
     private Separate separate;
@@ -30,7 +30,7 @@ namespace ChatItem {
     public void SeparateItem() {
       // open a new a full window showing this item
       if(separate == null) {
-        separate = new Separate(this.sd, this.key, this.currrentUser);
+        separate = new Separate(this.sd, this.key, this.currentUserKey);
         separate.Disposed += new EventHandler(separate_Disposed);
         separate.Show();
       }
@@ -46,7 +46,7 @@ namespace ChatItem {
     public Control GetTransientFocus(Size size) {
       // create a user control that allows the user to interact with this item.
       tile.LookedAt();
-      Transient t = new Transient(this.sd, this.key, this.currrentUser);
+      Transient t = new Transient(this.sd, this.key, this.currentUserKey);
       t.Disposed += new EventHandler(t_Disposed);
       transients.Add(t);
       t.FocusSwitch();
@@ -97,7 +97,7 @@ namespace ChatItem {
       // start monitoring this item.
       this.sd = sd;
       this.key = path;
-      this.currrentUser = currentUserKey;
+      this.currentUserKey = currentUserKey;
 
       msgSub = new GroupLab.Networking.Subscription();
       msgSub.BeginInit();

@@ -9,13 +9,13 @@ namespace CommunityBar
 {
 	/// <summary>
 	/// Sidebar section holding one PlaceGroup per place. A place sits in placesToGroups once
-	/// subscribed and in invitationPlacestoGroups while an invitation is pending.
+	/// subscribed and in invitationPlacesToGroups while an invitation is pending.
 	/// </summary>
 	public class PlacesSection : Section
 	{
 		private CbModel.MainModel model;
 		private Hashtable placesToGroups;
-		private Hashtable invitationPlacestoGroups;
+		private Hashtable invitationPlacesToGroups;
 		private PlacesTooltipView ttView;
 		private System.ComponentModel.Container components = null;
 
@@ -25,7 +25,7 @@ namespace CommunityBar
 			this.model = model;
 			this.Title = "Places";
 			placesToGroups = new Hashtable();
-			invitationPlacestoGroups = new Hashtable();
+			invitationPlacesToGroups = new Hashtable();
 			ttView = new PlacesTooltipView(this.model);
 			// Owner events are hooked only after the model starts, since Owner is read inside
 			// model_Started.
@@ -79,7 +79,7 @@ namespace CommunityBar
 			// group and drops the invitation item. A place already known keeps its group. In every
 			// case InitialiseItems runs afterwards, and PlaceGroup skips items it already shows.
 			if (!placesToGroups.Contains(e.Place))
-				if (!invitationPlacestoGroups.Contains(e.Place))
+				if (!invitationPlacesToGroups.Contains(e.Place))
 				{
 					p = new PlaceGroup(this.model, this, e.Place);
 					placesToGroups.Add(e.Place, p);
@@ -87,10 +87,10 @@ namespace CommunityBar
 				}
 				else
 				{
-					// The entry moves out of invitationPlacestoGroups, so a later Uninvited event
+					// The entry moves out of invitationPlacesToGroups, so a later Uninvited event
 					// leaves this subscribed group in the section.
-					p = (PlaceGroup)invitationPlacestoGroups[e.Place];
-					invitationPlacestoGroups.Remove(e.Place);
+					p = (PlaceGroup)invitationPlacesToGroups[e.Place];
+					invitationPlacesToGroups.Remove(e.Place);
 					placesToGroups.Add(e.Place,p);
 					p.RemoveInvitation();
 				}
@@ -111,7 +111,7 @@ namespace CommunityBar
 		private void Owner_InvitedPlace(object sender, PlaceEventArgs e)
 		{
 			PlaceGroup p = new PlaceGroup(this.model, this, e.Place);
-			invitationPlacestoGroups.Add(e.Place, p);
+			invitationPlacesToGroups.Add(e.Place, p);
 			AddGroup(p);
 			p.ShowInvitation();
 		}
@@ -119,11 +119,11 @@ namespace CommunityBar
 		private void Owner_UninvitedPlace(object sender, PlaceEventArgs e)
 		{
 			// Uninvited events for places with no pending invitation are ignored.
-			if (invitationPlacestoGroups.Contains(e.Place))
+			if (invitationPlacesToGroups.Contains(e.Place))
 			{
-				PlaceGroup p = (PlaceGroup)invitationPlacestoGroups[e.Place];
+				PlaceGroup p = (PlaceGroup)invitationPlacesToGroups[e.Place];
 				RemoveGroup(p);
-				invitationPlacestoGroups.Remove(e.Place);
+				invitationPlacesToGroups.Remove(e.Place);
 			}
 		}
 	}

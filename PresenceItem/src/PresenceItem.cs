@@ -488,11 +488,11 @@ namespace PresenceItem
 		{
 			add
 			{
-				c += value;
+				itemChanged += value;
 			}
 			remove
 			{
-				c -= value;
+				itemChanged -= value;
 			}
 		}
 		
@@ -674,11 +674,11 @@ namespace PresenceItem
 
 		protected virtual void OnItemChanged(ChangeEventArgs e) 
 		{
-			if (c != null)
-				c( this, e );
+			if (itemChanged != null)
+				itemChanged( this, e );
 		}
 
-		ChangeEventHandler c;
+		ChangeEventHandler itemChanged;
 		EventHandler imageChanged, 
 			statusChanged, 
 			pictureChanged, 
