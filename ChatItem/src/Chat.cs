@@ -129,8 +129,7 @@ namespace ChatItem {
           if(this.separate != null)
             separate.UpdateText(message);
           // Raised only for single new messages, not for whole-list notifications.
-          ChangeEventArgs evt = new ChangeEventArgs(ChangeEventType.Width);
-          OnChanged(evt);
+          OnChanged(new ChangeEventArgs(ChangeEventType.Width));
         }
         else {
           SharedDictionary.Vector msgs = e.Value as SharedDictionary.Vector;

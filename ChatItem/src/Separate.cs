@@ -47,8 +47,7 @@ namespace ChatItem {
       // Stored messages are replayed in index order, so the history reads oldest first.
       if(this.sd.Contains(this.key + "/messages")) {
         SharedDictionary.Vector messages = this.sd[this.key + "/messages"] as SharedDictionary.Vector;
-        int j = messages.Count;
-        for(int i = 0; i < j; i++) {
+        for(int i = 0; i < messages.Count; i++) {
           Map message = messages[i] as Map;
           UpdateText(message);
         }
@@ -301,8 +300,7 @@ namespace ChatItem {
     }
 
     private void onlineSub_Notified(object sender, SubscriptionEventArgs e) {
-      int l = e.Path.Length - 7;  // remove the "/online"
-      string userKey = e.Path.Substring(0, l);
+      string userKey = e.Path.Substring(0, e.Path.Length - 7);  // remove the "/online"
       // Only people with a node in personKeyToNode are moved. Others are ignored.
       if(personKeyToNode.Contains(userKey)) {
         TreeNode node = personKeyToNode[userKey] as TreeNode;

@@ -108,8 +108,7 @@ namespace CommunityBar
 		[STAThread]
 		static void Main() 
 		{
-			CommunityBar tb = new CommunityBar();
-			Application.Run( tb );
+			Application.Run( new CommunityBar() );
 		}
 
 		private void CommunityBar_Load(object sender, System.EventArgs e)

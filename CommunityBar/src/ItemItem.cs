@@ -106,9 +106,7 @@ namespace CommunityBar
 		
 		public override System.Windows.Forms.Control GetView( int focus )
 		{
-			Control control = modelItem.GetTile( focus ); 
-			
-			return control;
+			return modelItem.GetTile( focus );
 		}
 
 
@@ -120,11 +118,11 @@ namespace CommunityBar
 		{
 			// Example: place focus going from 40 to 50 with UserFocus 20 gives ratio 1.25, target
 			// 25 and a change of 5.
-			float placeChangeRatio = (float) placeGroup.Place.Focus / (float) oldPlaceFocus;
+			float placeChangeRatio = (float) placeGroup.Place.Focus / oldPlaceFocus;
 
 
-			float tmpFocus = placeChangeRatio * (float) UserFocus;
-			float tmpFocusChange = tmpFocus - (float) UserFocus;
+			float tmpFocus = placeChangeRatio * UserFocus;
+			float tmpFocusChange = tmpFocus - UserFocus;
 			// A focus of 0 gives no ratio, so from 0 the item grows by the place's new focus.
 			if( oldPlaceFocus == 0 )
 				tmpFocusChange = placeGroup.Place.Focus;

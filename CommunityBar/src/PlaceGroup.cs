@@ -102,8 +102,7 @@ namespace CommunityBar
 
 		public void ShowInvitation()
 		{
-			ItemItem i = new ItemItem(this, mainModel.Owner.Invitation(place));
-			invitation = i;
+			invitation = new ItemItem(this, mainModel.Owner.Invitation(place));
 			AddItem(invitation);
 		}
 

@@ -344,7 +344,7 @@ namespace CommunityBar
 			}
 			else 
 			{
-				w = 4;
+				w = GRID_WIDTH;
 				if (viewCount == 1)
 					h = 1;
 				else
@@ -379,8 +379,7 @@ namespace CommunityBar
 				x = (n-2) % GRID_WIDTH; 
 				y = (n-2) / GRID_WIDTH + 1;
 			}
-			Point viewPos = new Point(x*ITEM_SIDE, y*ITEM_SIDE);
-			return viewPos;
+			return new Point(x*ITEM_SIDE, y*ITEM_SIDE);
 		}
 
 

@@ -62,7 +62,7 @@ namespace PresenceItem
 					// The tick counter wraps at UInt32.MaxValue, and the step from it to 0 is one
 					// more millisecond. For example, last input at 4294967000 and now 200 gives
 					// 295 + 1 + 200 = 496 ms.
-					return TimeSpan.FromMilliseconds((double)((UInt64)UInt32.MaxValue - (UInt64)lii.ticks + 1 + (UInt64)tickCount));				
+					return TimeSpan.FromMilliseconds((UInt64)UInt32.MaxValue - lii.ticks + 1 + tickCount);				
 				}
 			}
 		}

@@ -160,10 +160,9 @@ namespace PresenceItem
 
 		private void okBtn_Click(object sender, EventArgs e)
 		{
-			ICollection c = this.placeListBox.SelectedItems;
-			// With the list box's default selection mode this holds at most one place. With
+			// With the list box's default selection mode the selection holds at most one place. With
 			// nothing selected the form closes without writing.
-			foreach ( MiniPlace p in c) {
+			foreach ( MiniPlace p in this.placeListBox.SelectedItems) {
 				Map invitation = new Map();
 				invitation["type"] = "invitation";
 				invitation["owner"] = currentUserKey;

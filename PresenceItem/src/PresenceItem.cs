@@ -181,7 +181,7 @@ namespace PresenceItem
 			// Fits the photo inside size while keeping its aspect ratio. newWidth is the height
 			// the photo would have at the full target width. For example, 320×240 into 150×79:
 			// factor 0.75 gives 112, which is not under 79, so the photo becomes 105×79.
-			float scaleFactor = ((float)p.Height / (float)p.Width);
+			float scaleFactor = ((float)p.Height / p.Width);
 			int newWidth = (int)(size.Width * scaleFactor);
 			if(newWidth < size.Height)
 				p.Resize(size.Width, newWidth, true);
@@ -243,7 +243,7 @@ namespace PresenceItem
 				// Awareness is UserFocus scaled by Nimbus. For example, focus 50 and nimbus 80
 				// give 0.5 × 80 = 40. With both in 0..100 the result stays in 0..100, and the
 				// fraction is truncated toward zero.
-				return (int)(((float)this.UserFocus / 100d) * this.Nimbus);
+				return (int)((this.UserFocus / 100d) * this.Nimbus);
 			}
 		}
 
@@ -519,8 +519,7 @@ namespace PresenceItem
 
 			// ItemChanged is raised even when the key was removed. Only the specific change event
 			// is skipped.
-			ChangeEventArgs args = new ChangeEventArgs(30);
-			this.OnItemChanged(args);
+			this.OnItemChanged(new ChangeEventArgs(30));
 		}
 
 		private void pictureSub_Notified(object sender, SubscriptionEventArgs e)
@@ -528,8 +527,7 @@ namespace PresenceItem
 			if(SubscriptionNotification.Removed != e.Reason)
 				this.OnPictureChanged(new EventArgs());
 
-			ChangeEventArgs args = new ChangeEventArgs(60);
-			this.OnItemChanged(args);
+			this.OnItemChanged(new ChangeEventArgs(60));
 		}
 
 		private void messageSub_Notified(object sender, SubscriptionEventArgs e)
@@ -537,8 +535,7 @@ namespace PresenceItem
 			if(SubscriptionNotification.Removed != e.Reason)
 				this.OnMessageChanged(new EventArgs());
 
-			ChangeEventArgs args = new ChangeEventArgs(40);
-			this.OnItemChanged(args);
+			this.OnItemChanged(new ChangeEventArgs(40));
 		}
 
 		private void nimbusSub_Notified(object sender, SubscriptionEventArgs e)
